@@ -1,0 +1,23 @@
+using HarmonyLib;
+using RimWorld;
+using Verse;
+
+namespace ForgingDragon
+{
+    [HarmonyPatch(typeof(PawnRelationWorker), "BaseGenerationChanceFactor")]
+    public static class DragonGenerationChanceFactor_Patch
+    {
+        [HarmonyPostfix]
+        public static void Postfix(Pawn generated, Pawn other, ref float __result)
+        {
+            if (DragonGenePatch.HasLoongGene(generated.genes))
+            {
+                __result = 0f;
+            }
+            if (DragonGenePatch.HasLoongGene(other.genes))
+            {
+                __result = 0f;
+            }
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using HarmonyLib;
+using RimWorld;
+using UnityEngine;
+using Verse;
+
+namespace ForgingDragon;
+
+public class NYMod : Mod
+{
+    public static NYSetting settings;
+    /// <summary>
+    /// Static shortcuts read settings, which is set in the constructor, so they work only after the
+    /// mod is made.
+    /// </summary>
+    public static bool NYAllowOriginalAppearl => settings.NYAllowOriginalAppearl;
+    public static bool NYAllowLoongJoin => settings.NYAllowLoongJoin;
+    public static bool NYForbidContagion => settings.NYForbidContagion;
+    public static bool NYAllowGhoulLoongKillSelf => settings.NYAllowGhoulLoongKillSelf;
+
+    public NYMod(ModContentPack content) : base(content)
+    {
+        settings = GetSettings<NYSetting>();
+
+    }
+
+    public override void DoSettingsWindowContents(Rect inRect)
+    {
+        base.DoSettingsWindowContents(inRect);
+        Listing_Standard listing_Standard = new()
+        {
+            ColumnWidth = (inRect.width - 17f) / 2f
+        };
+        Listing_Standard listing_Standard2 = listing_Standard;
+        listing_Standard2.Begin(inRect);
+        Text.Font = GameFont.Small;
+        listing_Standard2.GapLine();
+        listing_Standard2.CheckboxLabeled("NY_AllowOriginalAppearl_Title".Translate(), ref settings.NYAllowOriginalAppearl);
+        listing_Standard2.CheckboxLabeled("NY_AllowLoongJoin_Title".Translate(), ref settings.NYAllowLoongJoin);
+        listing_Standard2.CheckboxLabeled("NY_ForbidContagion_Title".Translate(), ref settings.NYForbidContagion);
+        listing_Standard2.CheckboxLabeled("NY_AllowGhoulLoongKillSelf_Title".Translate(), ref settings.NYAllowGhoulLoongKillSelf);
+        listing_Standard2.End();
+    }
+    public override string SettingsCategory()
+    {
+        return "NY_Setting".Translate();
+    }
+}
+
+public class NYSetting : ModSettings
+{
+    public bool NYAllowOriginalAppearl;
+    public bool NYOnlyPlayerUseEmoticons;
+    public bool NYAllowLoongJoin;
+    public bool NYForbidContagion;
+    public bool NYAllowGhoulLoongKillSelf;
+
+    public override void ExposeData()
+    {
+        base.ExposeData();
+        Scribe_Values.Look(ref NYAllowOriginalAppearl, "NYAllowOriginalAppearl", false, false);
+        // Joining and ghoul self-kill default to on. Original appearance and contagion ban default
+        // to off. NYOnlyPlayerUseEmoticons is never saved.
+        Scribe_Values.Look(ref NYAllowLoongJoin, "NYAllowLoongJoin", true, false);
+        Scribe_Values.Look(ref NYForbidContagion, "NYForbidContagion", false, false);
+        Scribe_Values.Look(ref NYAllowGhoulLoongKillSelf, "NYAllowGhoulLoongKillSelf", true, false);
+    }
+}
