@@ -105,9 +105,9 @@ namespace ForgingDragon
             {
                 // This can only narrow an allowed result; it never makes forbidden items
                 // equippable.
-                if (pawn != null && DragonGenePatch.HasLoongGene(pawn.genes) && (thing.def.IsApparel) && __result)
+                if (pawn != null && LoongGenePatch.HasLoongGene(pawn.genes) && (thing.def.IsApparel) && __result)
                 {
-                    __result = DragonGenePatch.CanPawnEquip(thing.def, pawn);
+                    __result = LoongGenePatch.CanPawnEquip(thing.def, pawn);
                     if (!__result)
                     {
                         cantReason = "NY_NotFitBody".Translate();
@@ -124,7 +124,7 @@ namespace ForgingDragon
             [HarmonyPostfix]
             public static void Postfix(ref Pawn pawn, ref BodyTypeDef __result)
             {
-                if (pawn != null && DragonGenePatch.HasLoongGene(pawn.genes))
+                if (pawn != null && LoongGenePatch.HasLoongGene(pawn.genes))
                 {
                     List<Gene> geneList = pawn.genes.Endogenes;
                     // Each matching gene is applied in turn, so with several the last one wins.
@@ -190,7 +190,7 @@ namespace ForgingDragon
                 // A null previous stage is skipped.
                 if (previousLifeStage == null)
                     return;
-                if (pawn != null && DragonGenePatch.HasLoongGene(pawn.genes))
+                if (pawn != null && LoongGenePatch.HasLoongGene(pawn.genes))
                 {
                     HeadTypeDef headTypeDef = pawn.story.headType;
                     BodyTypeDef bodyTypeDef = PawnGenerator.GetBodyTypeFor(pawn);
@@ -209,18 +209,21 @@ namespace ForgingDragon
         public static class HeadGraphicForDragon
         {
             [HarmonyPostfix]
-            public static void GraphicFor_Pacth(Pawn pawn, ref Graphic __result)
+            public static void GraphicFor_Pacth(HeadTypeDef __instance, Pawn pawn, ref Graphic __result)
             {
+                // Only the pawn's own head is replaced, so the replacement's GetGraphic is left alone.
+                if (__instance != pawn.story.headType)
+                    return;
                 // The skull head is used for corpses; the ghoul head depends on the body type
                 // extension, not the head.
-                if (__result != null && pawn.Drawer.renderer.CurRotDrawMode == RotDrawMode.Dead && pawn.story.headType.HasModExtension<DragonGeneBody>())
+                if (__result != null && pawn.Drawer.renderer.CurRotDrawMode == RotDrawMode.Dessicated && pawn.story.headType.HasModExtension<DragonGeneBody>())
                 {
-                    __result = DragonDefOf.ForgingDragonHeadSkull.GetGraphic(pawn, Color.white);
+                    __result = LoongDefOf.ForgingDragonHeadSkull.GetGraphic(pawn, Color.white);
                     return;
                 }
                 if (__result != null && pawn.IsGhoul && pawn.story.bodyType.HasModExtension<DragonGeneBody>())
                 {
-                    __result = DragonDefOf.ForgingDragonHeadGhoul.GetGraphic(pawn, Color.white);
+                    __result = LoongDefOf.ForgingDragonHeadGhoul.GetGraphic(pawn, Color.white);
                     return;
                 }
                 return;
@@ -236,12 +239,12 @@ namespace ForgingDragon
             {
                 // Corpses keep the vanilla graphic; rotting uses the rotten tint with a single
                 // colour.
-                if (pawn.story.bodyType.GetModExtension<DragonGeneBody>() != null && pawn.Drawer.renderer.CurRotDrawMode != RotDrawMode.Dead)
+                if (pawn.story.bodyType.GetModExtension<DragonGeneBody>() != null && pawn.Drawer.renderer.CurRotDrawMode != RotDrawMode.Dessicated)
                 {
                     string bodyNakedGraphicPath;
                     if (ModsConfig.AnomalyActive && pawn.IsGhoul)
                     {
-                        bodyNakedGraphicPath = DragonDefOf.ForgingDragonBodyGhoul.bodyNakedGraphicPath;
+                        bodyNakedGraphicPath = LoongDefOf.ForgingDragonBodyGhoul.bodyNakedGraphicPath;
                     }
                     else
                     {
@@ -271,9 +274,9 @@ namespace ForgingDragon
             [HarmonyPostfix]
             public static void PawnCanWear_Patch(ApparelProperties __instance, Pawn pawn, ref bool __result)
             {
-                if (pawn != null && DragonGenePatch.HasLoongGene(pawn.genes) && __result)
+                if (pawn != null && LoongGenePatch.HasLoongGene(pawn.genes) && __result)
                 {
-                    __result = DragonGenePatch.CanPawnEquip(GetApparelFromApparelProps(__instance), pawn);
+                    __result = LoongGenePatch.CanPawnEquip(GetApparelFromApparelProps(__instance), pawn);
                 }
             }
         }
@@ -289,7 +292,7 @@ namespace ForgingDragon
                 // -1001 ranks the item below anything wearable, so outfit optimisation never picks
                 // it. Non-dragon pawns are also checked, but without an extension they normally
                 // pass.
-                if (pawn != null && !DragonGenePatch.CanPawnEquip(ap.def, pawn) && __result >= 0f)
+                if (pawn != null && !LoongGenePatch.CanPawnEquip(ap.def, pawn) && __result >= 0f)
                 {
                     __result = -1001f;
                 }

@@ -10,11 +10,11 @@ namespace ForgingDragon
         [HarmonyPostfix]
         public static void Postfix(Pawn generated, Pawn other, ref float __result)
         {
-            if (DragonGenePatch.HasLoongGene(generated.genes))
+            if (LoongGenePatch.HasLoongGene(generated.genes))
             {
                 __result = 0f;
             }
-            if (DragonGenePatch.HasLoongGene(other.genes))
+            if (LoongGenePatch.HasLoongGene(other.genes))
             {
                 __result = 0f;
             }

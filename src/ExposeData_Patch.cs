@@ -13,7 +13,7 @@ public static class ExposeData_Patch
         // is being generated.
         if (__instance.pawn != null && !PawnGenerator.IsBeingGenerated(__instance.pawn) && __instance.Active)
         {
-            LoongGeneUtils.ApplyGeneEffects(__instance);
+            GeneUtils.ApplyGeneEffects(__instance);
         }
     }
 }

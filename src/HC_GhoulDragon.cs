@@ -20,7 +20,7 @@ namespace ForgingDragon
             base.CompPostMake();
 
             // The tail is added once when this hediff is created, on the spine part.
-            base.Pawn.health.AddHediff(DragonDefOf.NY_hediff_GhoulDragonTail, this.Pawn.health.hediffSet.GetBodyPartRecord(DragonDefOf.Spine));
+            base.Pawn.health.AddHediff(LoongDefOf.NY_hediff_GhoulDragonTail, this.Pawn.health.hediffSet.GetBodyPartRecord(LoongDefOf.Spine));
         }
 
         public override void CompPostTick(ref float severityAdjustment)
@@ -46,15 +46,15 @@ namespace ForgingDragon
                         }
                         HediffSet hediffSet = base.Pawn.health.hediffSet;
                         // A lost tail grows back on a later check.
-                        if (hediffSet.GetFirstHediffOfDef(DragonDefOf.NY_hediff_GhoulDragonTail) == null)
+                        if (hediffSet.GetFirstHediffOfDef(LoongDefOf.NY_hediff_GhoulDragonTail) == null)
                         {
-                            base.Pawn.health.AddHediff(DragonDefOf.NY_hediff_GhoulDragonTail, hediffSet.GetBodyPartRecord(DragonDefOf.Spine));
-                            Messages.Message("NY_GhoulDragonGrow".Translate(base.Pawn.Named("PAWN")) + DragonDefOf.NY_hediff_GhoulDragonTail.label, base.Pawn, MessageTypeDefOf.PositiveEvent);
+                            base.Pawn.health.AddHediff(LoongDefOf.NY_hediff_GhoulDragonTail, hediffSet.GetBodyPartRecord(LoongDefOf.Spine));
+                            Messages.Message("NY_GhoulDragonGrow".Translate(base.Pawn.Named("PAWN")) + LoongDefOf.NY_hediff_GhoulDragonTail.label, base.Pawn, MessageTypeDefOf.PositiveEvent);
                         }
 
                         if (base.Pawn.story.hairDef == HairDefOf.Bald)
                         {
-                            base.Pawn.story.hairDef = DragonDefOf.NY_ForgingDragonHair06;
+                            base.Pawn.story.hairDef = LoongDefOf.NY_ForgingDragonHair06;
                             base.Pawn.Drawer.renderer.SetAllGraphicsDirty();
                         }
 

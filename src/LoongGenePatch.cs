@@ -87,7 +87,7 @@ public static class LoongGenePatch
         return Xenotypes.Contains(def);
     }
 
-    public static bool HasLoongGene(Pawn_GeneTracker genes)
+    public static bool HasLoongGene(this Pawn_GeneTracker genes)
     {
         return genes != null && GeneDefs.Any(new Func<GeneDef, bool>(genes.HasEndogene));
     }
@@ -210,7 +210,7 @@ public static class LoongGenePatch
         }
     }    
 
-    [HarmonyPatch(typeof(Pawn), "Notify_LifeStageStarted")]
+    [HarmonyPatch(typeof(LifeStageWorker), nameof(LifeStageWorker.Notify_LifeStageStarted))]
     public static class LoongLifeStageStarted
     {
         [HarmonyPrefix]
@@ -239,9 +239,9 @@ public static class LoongGenePatch
     public static class HeadGraphicForLoong
     {
         [HarmonyPostfix]
-        public static void GraphicFor_Pacth(Pawn pawn, ref Graphic __result)
+        public static void GraphicFor_Pacth(HeadTypeDef __instance, Pawn pawn, ref Graphic __result)
         {
-            if (__result == null || pawn.story?.headType == null)
+            if (__result == null || pawn.story?.headType == null || __instance != pawn.story.headType)
                 return;
             // A dessicated dragon head is drawn as the skull graphic. Else a ghoul with a dragon
             // body gets the ghoul head, and that check is on the body type, not the head.
@@ -257,7 +257,7 @@ public static class LoongGenePatch
         }
     }
 
-    [HarmonyPatch(typeof(BodyTypeDef), "GetBodyGraphic")]
+    [HarmonyPatch(typeof(PawnRenderNode_Body), nameof(PawnRenderNode_Body.GraphicFor))]
     public static class BodyGraphicForLoong
     {
         [HarmonyPostfix]

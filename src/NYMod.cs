@@ -16,11 +16,13 @@ public class NYMod : Mod
     public static bool NYAllowLoongJoin => settings.NYAllowLoongJoin;
     public static bool NYForbidContagion => settings.NYForbidContagion;
     public static bool NYAllowGhoulLoongKillSelf => settings.NYAllowGhoulLoongKillSelf;
+    public static bool NYUseEmoticons => settings.NYUseEmoticons;
+    public static bool NYOnlyPlayerUseEmoticons => settings.NYOnlyPlayerUseEmoticons;
 
     public NYMod(ModContentPack content) : base(content)
     {
         settings = GetSettings<NYSetting>();
-
+        new Harmony(content.PackageId).PatchAll();
     }
 
     public override void DoSettingsWindowContents(Rect inRect)
@@ -49,17 +51,18 @@ public class NYMod : Mod
 public class NYSetting : ModSettings
 {
     public bool NYAllowOriginalAppearl;
+    public bool NYUseEmoticons = true;
     public bool NYOnlyPlayerUseEmoticons;
-    public bool NYAllowLoongJoin;
+    public bool NYAllowLoongJoin = true;
     public bool NYForbidContagion;
-    public bool NYAllowGhoulLoongKillSelf;
+    public bool NYAllowGhoulLoongKillSelf = true;
 
     public override void ExposeData()
     {
         base.ExposeData();
         Scribe_Values.Look(ref NYAllowOriginalAppearl, "NYAllowOriginalAppearl", false, false);
         // Joining and ghoul self-kill default to on. Original appearance and contagion ban default
-        // to off. NYOnlyPlayerUseEmoticons is never saved.
+        // to off. NYUseEmoticons and NYOnlyPlayerUseEmoticons are never saved.
         Scribe_Values.Look(ref NYAllowLoongJoin, "NYAllowLoongJoin", true, false);
         Scribe_Values.Look(ref NYForbidContagion, "NYForbidContagion", false, false);
         Scribe_Values.Look(ref NYAllowGhoulLoongKillSelf, "NYAllowGhoulLoongKillSelf", true, false);

@@ -14,9 +14,9 @@ namespace ForgingDragon
             {
                 DragonGene dragnGeneExt = __instance.def.GetModExtension<DragonGene>();
                 // The HasActiveGene check stops the gene being added again on each reset.
-                if (dragnGeneExt != null && dragnGeneExt.GhoulDragon && __instance.pawn.IsGhoul && !__instance.pawn.genes.HasActiveGene(DragonDefOf.NY_gene_ForgingDragonGhoul))
+                if (dragnGeneExt != null && dragnGeneExt.GhoulDragon && __instance.pawn.IsGhoul && !__instance.pawn.genes.HasActiveGene(LoongDefOf.NY_gene_ForgingDragonGhoul))
                 {
-                    __instance.pawn.genes.AddGene(DragonDefOf.NY_gene_ForgingDragonGhoul, false);
+                    __instance.pawn.genes.AddGene(LoongDefOf.NY_gene_ForgingDragonGhoul, false);
                 }
 
                 return;
