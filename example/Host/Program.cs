@@ -12,8 +12,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        string modFolder = args.Length > 0 ? args[0] : FindModFolder();
-        PlayDataLoader.LoadAllPlayData(modFolder);
+        PlayDataLoader.LoadAllPlayData(FindModFolder());
         ModContentPack pack = LoadedModManager.RunningModsListForReading[0];
         Console.WriteLine($"Mod: {pack.Name} ({pack.PackageId})");
         Console.WriteLine($"Harmony patched methods: {Harmony.GetAllPatchedMethods().Count()}");
@@ -25,6 +24,13 @@ public static class Program
         Mod mod = LoadedModManager.ModHandles[0];
         Console.WriteLine($"Settings: {mod.SettingsCategory()}");
         mod.DoSettingsWindowContents(new Rect(0f, 0f, 800f, 600f));
+        if (args.Length > 0)
+        {
+            Listing_Standard.PendingClick = Listing_Standard.Rows[int.Parse(args[0]) - 1].label;
+            mod.DoSettingsWindowContents(new Rect(0f, 0f, 800f, 600f));
+            mod.WriteSettings();
+            Console.WriteLine($"Clicked row {args[0]} and wrote the settings.");
+        }
         foreach ((string label, bool value) in Listing_Standard.Rows)
         {
             Console.WriteLine($"  [{(value ? "x" : " ")}] {label}");

@@ -13,6 +13,7 @@ public class ModFixture
 {
     public static readonly string RepoRoot = FindRoot();
     public static readonly string ConfigDir = Path.Combine(Path.GetTempPath(), "fd-tests-" + Guid.NewGuid().ToString("N"));
+    public static List<string> StartErrors;
 
     public ModFixture()
     {
@@ -20,6 +21,7 @@ public class ModFixture
         if (!PlayDataLoader.Loaded)
         {
             PlayDataLoader.LoadAllPlayData(RepoRoot);
+            StartErrors = Log.Errors.ToList();
         }
     }
 
