@@ -22,8 +22,8 @@ public class AC_MaturePlant : CompAbilityEffect
         // Only plants not yet fully grown are touched; a mature plant wastes the cast.
         if (target.Thing is Plant { Growth: < 1.0f } plant)
         {
-            //计算还需要生长多少
-            var growAge = (int)((1d - plant.Growth) * plant.def.plant.growDays);
+            //计算还需要生长多少 (growDays in days, Age in ticks)
+            var growAge = (int)((1d - plant.Growth) * plant.def.plant.growDays * 60000);
             plant.Age += growAge;
             plant.Growth = 1.0f;
             // This redraws the map currently viewed, which may differ from the plant's map.
