@@ -19,14 +19,14 @@ namespace ForgingDragon
     }
 
     /// <summary>
-    /// Gives nearby pawns a hediff in a single pulse when this hediff is created, then removes
+    /// Gives nearby pawns a hediff in a single pulse when this hediff is added, then removes
     /// itself.
     /// </summary>
     public class HC_RangeHediffOnce : HediffComp
     {
         public new HCP_RangeHediffOnce Props => (HCP_RangeHediffOnce)this.props;
 
-        public override void CompPostMake()
+        public override void CompPostPostAdd(DamageInfo? dinfo)
         {
             // The pulse fires only if the pawn is awake, spawned, and not in pain shock.
             if (!(!Pawn.Awake() || Pawn.health == null || Pawn.health.InPainShock ||

@@ -126,6 +126,15 @@ namespace Verse
             }
         }
 
+        public override void PostAdd(DamageInfo? dinfo)
+        {
+            base.PostAdd(dinfo);
+            foreach (HediffComp comp in comps.ToList())
+            {
+                comp.CompPostPostAdd(dinfo);
+            }
+        }
+
         public override void PostRemoved()
         {
             base.PostRemoved();
@@ -203,6 +212,10 @@ namespace Verse
         }
 
         public virtual void CompPostPostRemoved()
+        {
+        }
+
+        public virtual void CompPostPostAdd(DamageInfo? dinfo)
         {
         }
 
