@@ -169,9 +169,12 @@ namespace ForgingDragon
             if (Scribe.mode == LoadSaveMode.PostLoadInit&&gun==null)
             {
                 Log.Error("[ForgingDragon]  Gun is null after load. ");
-                // Verbs must be rebound after loading, since the callbacks are not saved, but this
-                // only happens when the gun was null.
                 MakeGun();
+            }
+            else if (Scribe.mode == LoadSaveMode.PostLoadInit)
+            {
+                // The verbs' caster and callback are not saved, so a loaded gun's verbs are rebound.
+                UpdateGunVerbs();
             }
         }
     }

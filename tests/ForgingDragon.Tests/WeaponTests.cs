@@ -86,4 +86,34 @@ public class WeaponTests : ModTest
         Tick(40);
         Assert.True(b.Destroyed && Cut(t));
     }
+
+    [Fact]
+    public void J29_TurretShootsWhileDraftedCoolsDownAndSurvivesSaveLoad()
+    {
+        Pawn p = MakePawn();
+        MakePawn(faction: Faction.OfAncientsHostile, x: 16);
+        ThingDef gun = Gun(new VerbProperties { verbClass = typeof(Verb_FateShoot), defaultCooldownTime = 2f });
+        HediffDef hd = HediffDefWith(typeof(HediffWithComps), new HCP_TurretGun { turretDef = gun });
+        DefDatabase<ThingDef>.Add(gun);
+        DefDatabase<HediffDef>.Add(hd);
+        p.health.AddHediff(hd);
+        float Fired() => p.records.GetValue(RecordDefOf.ShotsFired);
+        HC_TurretGun Turret() => p.health.hediffSet.hediffs.OfType<HediffWithComps>().Single(h => h.def == hd).GetComp<HC_TurretGun>();
+        Tick(40);
+        Assert.Equal(0f, Fired());
+        p.drafter.Drafted = true;
+        Tick(31);
+        Assert.Equal(1f, Fired());
+        Thing before = Turret().gun;
+        p.health = Scribe.LoadFromXml<Pawn_HealthTracker>(Scribe.SaveToXml(p.health), p);
+        Assert.NotSame(before, Turret().gun);
+        Assert.Equal(before.thingIDNumber, Turret().gun.thingIDNumber);
+        Tick(90);
+        Assert.Equal(1f, Fired());
+        Tick(70);
+        Assert.Equal(2f, Fired());
+        ((Command_Toggle)Turret().CompGetGizmos().Single()).toggleAction();
+        Tick(200);
+        Assert.Equal(2f, Fired());
+    }
 }
