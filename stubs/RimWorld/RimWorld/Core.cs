@@ -218,7 +218,7 @@ namespace RimWorld
         public static bool CanEquip(Thing thing, Pawn pawn, out string cantReason, bool checkBonded = true)
         {
             cantReason = null;
-            if (thing.def.IsApparel && !thing.def.apparel.PawnCanWear(pawn))
+            if (thing.def.IsApparel && !pawn.RaceProps.Humanlike)
             {
                 cantReason = "CannotWear";
                 return false;
