@@ -26,10 +26,12 @@ namespace Verse
 
         public string Label => def.label;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void PostAdd()
         {
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void PostRemove()
         {
         }
