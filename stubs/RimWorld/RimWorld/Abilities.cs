@@ -38,7 +38,6 @@ namespace RimWorld
     {
         public List<AbilityCompProperties> comps = new();
         public List<StatModifier> statBases;
-        public VerbProperties verbProperties;
     }
 
     public class AbilityCompProperties
@@ -132,8 +131,6 @@ namespace RimWorld
             }
             return true;
         }
-
-        public IEnumerable<Gizmo> GetGizmos() => EffectComps.SelectMany(c => c.CompGetGizmosExtra());
     }
 
     public class Pawn_AbilityTracker

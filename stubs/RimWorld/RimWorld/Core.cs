@@ -157,7 +157,6 @@ namespace RimWorld
         public List<ApparelLayerDef> layers = new();
         public List<BodyPartGroupDef> bodyPartGroups = new();
         public bool countsAsClothingForNudity = true;
-        public WornGraphicData wornGraphicData;
 
         public ApparelLayerDef LastLayer => layers.LastOrDefault();
 
@@ -506,7 +505,6 @@ namespace RimWorld
     public class TargetingParameters
     {
         public bool canTargetPawns = true;
-        public bool canTargetSelf = true;
         public bool canTargetHumans = true;
         public bool canTargetAnimals = true;
 

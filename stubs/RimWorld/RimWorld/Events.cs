@@ -123,33 +123,13 @@ namespace RimWorld
         public static IntVec3 FindRaidDropCenterDistant(Map map, bool allowRoofed = false) => new IntVec3(1, 0, 1);
     }
 
-    public class ActiveDropPod : ThingWithComps
-    {
-        public List<Thing> contents = new();
-        public int openDelay;
-
-        public override void Tick()
-        {
-            if (--openDelay <= 0)
-            {
-                Map map = Map;
-                IntVec3 cell = Position;
-                Destroy();
-                foreach (Thing thing in contents)
-                {
-                    GenPlace.TryPlaceThing(thing, cell, map, ThingPlaceMode.Near);
-                }
-            }
-        }
-    }
-
     public static class DropPodUtility
     {
         public static void DropThingsNear(IntVec3 dropCenter, Map map, IEnumerable<Thing> things, int openDelay = 110, bool canInstaDropDuringInit = false, bool leaveSlag = false, bool canRoofPunch = true, bool forbid = true, bool allowFogged = true, bool canTransfer = false, Faction faction = null)
         {
             foreach (Thing thing in things)
             {
-                var pod = new ActiveDropPod { def = new ThingDef { defName = "ActiveDropPod", label = "drop pod" }, openDelay = openDelay };
+                var pod = new Skyfaller { def = new ThingDef { defName = "DropPodIncoming", label = "drop pod" }, ticksToImpact = openDelay };
                 pod.contents.Add(thing);
                 GenSpawn.Spawn(pod, CellFinder.RandomClosewalkCellNear(dropCenter, map, 2), map);
             }

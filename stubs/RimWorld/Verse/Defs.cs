@@ -20,10 +20,6 @@ namespace Verse
 
         public bool HasModExtension<T>() where T : DefModExtension => GetModExtension<T>() != null;
 
-        public virtual void ResolveReferences()
-        {
-        }
-
         public override string ToString() => defName;
     }
 
@@ -245,8 +241,6 @@ namespace Verse
         public BodyPartRecord parent;
 
         public string Label => customLabel ?? def.label;
-
-        public bool IsInGroup(BodyPartGroupDef group) => groups.Contains(group);
 
         public override string ToString() => Label;
     }

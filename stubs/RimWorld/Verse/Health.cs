@@ -340,7 +340,6 @@ namespace Verse
     {
         private DamageDef def;
         private float amount;
-        private float armorPenetration;
         private Thing instigator;
         private BodyPartRecord hitPart;
         private ThingDef weapon;
@@ -349,7 +348,6 @@ namespace Verse
         {
             this.def = def;
             this.amount = amount;
-            this.armorPenetration = armorPenetration;
             this.instigator = instigator;
             this.hitPart = hitPart;
             this.weapon = weapon;
@@ -357,7 +355,6 @@ namespace Verse
 
         public DamageDef Def => def;
         public float Amount => amount;
-        public float ArmorPenetrationInt => armorPenetration;
         public Thing Instigator => instigator;
         public BodyPartRecord HitPart => hitPart;
         public ThingDef Weapon => weapon;

@@ -214,8 +214,6 @@ namespace Verse
             }
         }
 
-        public int AgeBiologicalYears => (int)(ageBiologicalTicks / 3600000L);
-
         public float AgeBiologicalYearsFloat => ageBiologicalTicks / 3600000f;
 
         public LifeStageDef CurLifeStage => curLifeStage ??= StageFor(AgeBiologicalYearsFloat);

@@ -99,8 +99,6 @@ namespace Verse
 
     public static class ModsConfig
     {
-        public static bool BiotechActive => true;
-
         public static bool AnomalyActive => true;
     }
 
@@ -115,8 +113,6 @@ namespace Verse
         public string Name;
         public string PackageId;
         public List<System.Reflection.Assembly> assemblies = new();
-
-        public string PackageIdPlayerFacing => PackageId;
     }
 
     public abstract class Mod
@@ -128,8 +124,6 @@ namespace Verse
         {
             intContent = content;
         }
-
-        public ModContentPack Content => intContent;
 
         public T GetSettings<T>() where T : ModSettings, new()
         {
@@ -167,11 +161,6 @@ namespace Verse
 
         public virtual void ExposeData()
         {
-        }
-
-        public void Write()
-        {
-            Mod.WriteSettings();
         }
     }
 

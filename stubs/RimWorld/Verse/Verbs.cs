@@ -148,8 +148,6 @@ namespace Verse
 
         public IntVec3 Source => source;
 
-        public IntVec3 Dest => dest;
-
         public void ChangeDestToMissWild_NewTemp(float aimOnChance, bool flyOverhead, Map map)
         {
             if (!Rand.Chance(aimOnChance))
