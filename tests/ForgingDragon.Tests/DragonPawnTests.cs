@@ -117,7 +117,7 @@ public class DragonPawnTests : ModTest
         g = body.GraphicFor(d);
         Assert.Equal((DBody.bodyNakedGraphicPath, "Cutout", PawnRenderUtility.GetRottenColor(skin)), (g.path, g.shader.name, g.color));
         rot.RotProgress = 20 * 60000f;
-        Assert.Null(body.GraphicFor(d).path);
+        Assert.Equal("Things/Pawn/ForgingDragon/Bodies/Dessicated_ForgingDragon", body.GraphicFor(d).path);
         Assert.Equal(LoongDefOf.ForgingDragonHeadSkull.graphicPath, DHead.GetGraphic(d, Color.white).path);
 
         var gh = MakeDragon(x: 14);

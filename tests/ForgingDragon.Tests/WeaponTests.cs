@@ -13,7 +13,7 @@ public class WeaponTests : ModTest
     private static ThingDef Gun(VerbProperties v, Type bullet = null)
     {
         v.range = 20f;
-        v.defaultProjectile = new ThingDef { defName = "TestBullet", thingClass = bullet ?? typeof(Bullet), projectile = new ProjectileProperties { damageDef = DamageDefOf.Cut, damageAmountBase = 3 }, graphicData = new GraphicData { texPath = "Things/Bullet" } };
+        v.defaultProjectile = new ThingDef { defName = "TestBullet", thingClass = bullet ?? typeof(Bullet), tickerType = TickerType.Normal, projectile = new ProjectileProperties { damageDef = DamageDefOf.Cut, damageAmountBase = 3 }, graphicData = new GraphicData { texPath = "Things/Bullet" } };
         return new ThingDef { defName = "TestGun", label = "test gun", verbs = new List<VerbProperties> { v }, comps = { new CompProperties_Equippable() } };
     }
 

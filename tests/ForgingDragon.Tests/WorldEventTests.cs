@@ -83,7 +83,7 @@ public class WorldEventTests : ModTest
     {
         var kind = LoongDefOf.NY_DragonFarmer;
         var quest = new QuestScriptDef { defName = "TestJoin", root = new QuestNode_Root_LoongWandererJoin() };
-        var def = new ThingDef { defName = "TestBeacon", label = "beacon", comps = { new CompProperties_Refuelable(), new TCP_JoinPawn { pawnKind = kind, quest = quest, ticks = 5, point = 100 } } };
+        var def = new ThingDef { defName = "TestBeacon", label = "beacon", tickerType = TickerType.Normal, comps = { new CompProperties_Refuelable(), new TCP_JoinPawn { pawnKind = kind, quest = quest, ticks = 5, point = 100 } } };
         DefDatabase<ThingDef>.Add(def);
         var quests = Find.QuestManager.QuestsListForReading;
         var b = (ThingWithComps)GenSpawn.Spawn(def, new IntVec3(5, 0, 5), map);

@@ -59,7 +59,7 @@ namespace RimWorld
             var map = (Map)parms.target;
             IntVec3 cell = CellFinder.RandomClosewalkCellNear(map.Center, map, 5);
             List<Thing> contents = GenerateMeteorContents(parms);
-            var skyfaller = new Skyfaller { def = new ThingDef { defName = "MeteoriteIncoming", label = "meteorite" } };
+            var skyfaller = new Skyfaller { def = new ThingDef { defName = "MeteoriteIncoming", label = "meteorite", tickerType = TickerType.Normal } };
             skyfaller.contents.AddRange(contents);
             GenSpawn.Spawn(skyfaller, cell, map);
             Find.LetterStack.ReceiveLetter(MakeLetter(skyfaller, contents));
@@ -129,7 +129,7 @@ namespace RimWorld
         {
             foreach (Thing thing in things)
             {
-                var pod = new Skyfaller { def = new ThingDef { defName = "DropPodIncoming", label = "drop pod" }, ticksToImpact = openDelay };
+                var pod = new Skyfaller { def = new ThingDef { defName = "DropPodIncoming", label = "drop pod", tickerType = TickerType.Normal }, ticksToImpact = openDelay };
                 pod.contents.Add(thing);
                 GenSpawn.Spawn(pod, CellFinder.RandomClosewalkCellNear(dropCenter, map, 2), map);
             }

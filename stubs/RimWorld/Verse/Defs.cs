@@ -104,6 +104,7 @@ namespace Verse
         public PlantProperties plant;
         public ProjectileProperties projectile;
         public GraphicData graphicData;
+        public TickerType tickerType;
         public List<VerbProperties> verbs;
         public List<StatModifier> statBases;
         public int stackLimit = 1;
@@ -112,6 +113,12 @@ namespace Verse
         public bool IsApparel => apparel != null;
 
         public List<VerbProperties> Verbs => verbs ?? new List<VerbProperties>();
+    }
+
+    public enum TickerType
+    {
+        Never,
+        Normal
     }
 
     public class GraphicData
@@ -273,6 +280,7 @@ namespace Verse
 
     public class FleckDef : Def
     {
+        public GraphicData graphicData;
     }
 
     public class LetterDef : Def

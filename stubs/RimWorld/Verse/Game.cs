@@ -36,7 +36,7 @@ namespace Verse
         {
             foreach (Thing thing in listerThings.AllThings.ToList())
             {
-                if (thing.Spawned && thing.Map == this)
+                if (thing.Spawned && thing.Map == this && thing.def.tickerType == TickerType.Normal)
                 {
                     thing.Tick();
                 }

@@ -186,7 +186,7 @@ namespace Verse
 
         private static Def NewCorpseDef()
         {
-            var def = new ThingDef { defName = "Corpse", label = "corpse", thingClass = typeof(Corpse) };
+            var def = new ThingDef { defName = "Corpse", label = "corpse", thingClass = typeof(Corpse), tickerType = TickerType.Normal };
             def.comps.Add(new CompProperties_Rottable());
             DefDatabase<ThingDef>.Add(def);
             return def;
