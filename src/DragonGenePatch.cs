@@ -169,8 +169,7 @@ namespace ForgingDragon
             [HarmonyPostfix]
             public static void Notify_GenesChanged_Patch(ref Pawn ___pawn, ref GeneDef addedOrRemovedGene)
             {
-                DragonGene dragnGeneExt = addedOrRemovedGene.GetModExtension<DragonGene>();
-                // addedOrRemovedGene is dereferenced before its null check.
+                DragonGene dragnGeneExt = addedOrRemovedGene?.GetModExtension<DragonGene>();
                 if (addedOrRemovedGene != null && dragnGeneExt != null && (dragnGeneExt.forcedBodyType != null || dragnGeneExt.forcedBodyTypeChild != null || dragnGeneExt.forcedBodyTypeBaby != null))
                 {
                     // Body type is recomputed through the patched generator, so the forced type

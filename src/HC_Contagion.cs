@@ -51,6 +51,7 @@ namespace ForgingDragon
                 if (this.Props.excludeGene != null && this.Pawn.genes.HasActiveGene(this.Props.excludeGene))
                 {
                     this.Pawn.health.RemoveHediff(this.parent);
+                    return;
                 }
 
                 // The mod setting turns off spreading only. The checks above still run.

@@ -32,9 +32,9 @@ namespace ForgingDragon
                 {
                     this.nextHitTick = Find.TickManager.TicksGame + 30;
                     this.Props.hitSound?.PlayOneShot(new TargetInfo(this.Pawn.PositionHeld, this.Pawn.MapHeld));
-                    Effecter effecter = this.Props.hitEffect.Spawn();
-                    effecter.Trigger(this.Pawn, this.Pawn);
-                    effecter.Cleanup();
+                    Effecter effecter = this.Props.hitEffect?.Spawn();
+                    effecter?.Trigger(this.Pawn, this.Pawn);
+                    effecter?.Cleanup();
                 }
                 // Severity drops on every qualifying hit, whether or not the cooldown blocked the
                 // effects.

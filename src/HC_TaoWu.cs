@@ -28,6 +28,7 @@ namespace ForgingDragon
             {
                 // With no instigator pawn, the first spawned pawn that is factionless or hostile
                 // to the player is chosen.
+                if (Pawn.Corpse?.Map == null) return;
                 foreach (Pawn pawn in Pawn.Corpse.Map.mapPawns.AllPawnsSpawned)
                 {
                     if (pawn.Faction is null || pawn.Faction.HostileTo(Faction.OfPlayer))

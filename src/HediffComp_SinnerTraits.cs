@@ -42,11 +42,11 @@ public class HC_SinnerTraits : HediffComp
     public override void CompPostPostRemoved()
     {
         base.CompPostPostRemoved();
-        // Only pawns that are neither colonists nor colony slaves and have no map. This assumes
-        // Pawn.Faction is not null when the leader is read.
+        // Only pawns that are neither colonists nor colony slaves and have no map. A factionless
+        // pawn is cut with no instigator.
         if (!Pawn.IsSlaveOfColony && !Pawn.IsColonist && Pawn.Map == null)
         {
-            Pawn.TakeDamage(new DamageInfo(DamageDefOf.Cut, 999.0f, 1f, -1f, Pawn.Faction.leader, Pawn.health.hediffSet.GetBodyPartRecord(BodyPartDefOf.Head)));
+            Pawn.TakeDamage(new DamageInfo(DamageDefOf.Cut, 999.0f, 1f, -1f, Pawn.Faction?.leader, Pawn.health.hediffSet.GetBodyPartRecord(BodyPartDefOf.Head)));
             // The 999 Cut to the head might not kill, so Kill is called after it to make the death
             // certain.
             if (!Pawn.Dead)

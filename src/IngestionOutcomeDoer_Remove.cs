@@ -20,7 +20,7 @@ namespace ForgingDragon
             // matching instance is removed.
             if (this.hediff != null && hediff != null)
             {
-                hediffSet.hediffs.Remove(hediff);
+                pawn.health.RemoveHediff(hediff);
             }
         }
     }

@@ -195,8 +195,7 @@ public static class LoongGenePatch
         [HarmonyPostfix]
         public static void Notify_GenesChanged_Patch(ref Pawn ___pawn, ref GeneDef addedOrRemovedGene)
         {
-            // GetModExtension is called before the null check on addedOrRemovedGene.
-            DragonGene dragonGeneExtension = addedOrRemovedGene.GetModExtension<DragonGene>();
+            DragonGene dragonGeneExtension = addedOrRemovedGene?.GetModExtension<DragonGene>();
             if (addedOrRemovedGene != null && dragonGeneExtension != null)
             {
                 // Only genes that force a body type recalculate it, and the graphics are refreshed

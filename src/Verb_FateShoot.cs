@@ -56,9 +56,7 @@ namespace ForgingDragon
             Vector3 drawPos = this.caster.DrawPos;
             Projectile projectile2 = (Projectile)GenSpawn.Spawn(projectile, resultingLine.Source, this.caster.Map);
             ShotReport shotReport = ShotReport.HitReportFor(this.caster, this, this.currentTarget);
-            // Only targets that are things are launched at. In all other cases the cast still
-            // returns true.
-            if (this.currentTarget.Thing != null && projectile2 != null)
+            if (projectile2 != null)
             {
                 resultingLine.ChangeDestToMissWild_NewTemp(shotReport.AimOnTargetChance_StandardTarget, projectile2.def.projectile.flyOverhead, this.caster.Map);
                 ProjectileHitFlags projectileHitFlags = ProjectileHitFlags.IntendedTarget;

@@ -187,6 +187,10 @@ public class AbilityTests : ModTest
         Assert.NotNull(p.abilities.GetAbility(ab));
         p.apparel.Remove(ap);
         Assert.Null(p.abilities.GetAbility(ab));
+        p.abilities.GainAbility(ab);
+        p.apparel.Wear(ap);
+        p.apparel.Remove(ap);
+        Assert.NotNull(p.abilities.GetAbility(ab));
     }
 
     [Fact]

@@ -72,6 +72,8 @@ public class DragonPawnTests : ModTest
         Assert.True(h.Drawer.renderer.graphicsDirtied > dirty);
         h.genes.RemoveGene(gene);
         Assert.Same(vanilla, h.story.bodyType);
+        HarmonyLib.AccessTools.Method(typeof(Pawn_GeneTracker), "Notify_GenesChanged").Invoke(h.genes, new object[] { null });
+        Assert.Same(vanilla, h.story.bodyType);
 
         var c = MakeDragon(12f, x: 14);
         c.story.bodyType = BodyTypeDefOf.Child;

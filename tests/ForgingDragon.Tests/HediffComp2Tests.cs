@@ -95,6 +95,10 @@ public class HediffComp2Tests : ModTest
         Assert.DoesNotContain(first.health.hediffSet.hediffs, h => h is Hediff_MissingPart);
         b.Kill(null);
         Assert.Contains(first.health.hediffSet.hediffs, h => h is Hediff_MissingPart);
+        var away = MakePawn(spawn: false);
+        away.health.AddHediff(def);
+        away.Kill(null);
+        Assert.True(away.Dead);
         Assert.Equal(2, Messages.Sent.Count(m => m.text.Contains("took revenge")));
     }
 
@@ -146,6 +150,10 @@ public class HediffComp2Tests : ModTest
         outsider.health.RemoveHediff(h2);
         Assert.False(own.Dead);
         Assert.True(outsider.Dead);
+        outsider = Hostile(spawn: false);
+        outsider.SetFaction(null);
+        outsider.health.RemoveHediff(outsider.health.AddHediff(def));
+        Assert.True(outsider.Dead);
     }
 
     [Fact]
@@ -180,5 +188,9 @@ public class HediffComp2Tests : ModTest
         Assert.Equal(1f, im.GetImmunity(plague));
         new IngestionOutcomeDoer_Remove { hediff = flu }.DoIngestionOutcome(p, null, 1);
         Assert.False(p.health.hediffSet.HasHediff(flu));
+        var sick = HediffDefWith(typeof(HediffWithComps), new HCP_Contagion { leftHediff = flu });
+        p.health.AddHediff(sick);
+        new IngestionOutcomeDoer_Remove { hediff = sick }.DoIngestionOutcome(p, null, 1);
+        Assert.True(p.health.hediffSet.HasHediff(flu));
     }
 }

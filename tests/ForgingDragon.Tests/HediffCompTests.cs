@@ -83,9 +83,14 @@ public class HediffCompTests : ModTest
         Assert.Equal(1, Count(b, h.def));
         Assert.Single(Messages.Sent);
         a.genes.AddGene(gene, true);
-        Tick(1201);
-        Assert.Equal(0, Count(a, h.def));
-        Assert.Equal(1, Count(a, left));
+        var c = MakePawn(x: 9);
+        for (int k = 1; k <= 5; k++)
+        {
+            Tick(1201);
+            Assert.Equal(0, Count(a, h.def) + Count(c, h.def));
+            Assert.Equal(k, Count(a, left));
+            a.health.AddHediff(h.def);
+        }
         b.Kill(null);
         Assert.Equal(180000f, b.Corpse.GetComp<CompRottable>().RotProgress);
     }
@@ -141,6 +146,10 @@ public class HediffCompTests : ModTest
         Tick(31);
         Hit(p, 5f);
         Assert.Equal(e + 2, Effecter.Made.Count);
+        var plain = Add(MakePawn(x: 12), new HCP_HurtConsume());
+        plain.Severity = 5f;
+        Hit(plain.pawn, 5f);
+        Assert.Equal(4f, plain.Severity);
     }
 
     [Fact]

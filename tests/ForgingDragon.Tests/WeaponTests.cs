@@ -50,6 +50,10 @@ public class WeaponTests : ModTest
         v.TryStartCastOn(GenSpawn.Spawn(MakePawn(spawn: false), new IntVec3(12, 0, 10), other));
         Assert.Empty(Shots(map).Concat(Shots(other)));
         Assert.Equal(1f, p.records.GetValue(RecordDefOf.ShotsFired));
+        v.TryStartCastOn(new IntVec3(14, 0, 10));
+        Tick(1);
+        Assert.True(Shots(map).Single().ExactPosition.x > 10f);
+        Assert.Equal(2f, p.records.GetValue(RecordDefOf.ShotsFired));
     }
 
     [Fact]
