@@ -11,8 +11,8 @@ namespace ForgingDragon;
 /// </summary>
 public class AC_GeneEditing : CompAbilityEffect
 {
-    private static readonly CachedTexture Icon = new("UI/Abilities/NY_AddGene");
-    private static readonly CachedTexture Icon2 = new("UI/Abilities/NY_RemoveGene");
+    private static readonly CachedTexture AddGeneIcon = new("UI/Abilities/NY_AddGene");
+    private static readonly CachedTexture RemoveGeneIcon = new("UI/Abilities/NY_RemoveGene");
 
     private bool changeMode;
 
@@ -34,29 +34,29 @@ public class AC_GeneEditing : CompAbilityEffect
         }
         else
         {
-            var genesListForReading = xenogerm.GeneSet.GenesListForReading;
+            var xenogermGenes = xenogerm.GeneSet.GenesListForReading;
             var genes = parent.pawn.genes;
             // While changeMode is false the genes are added as xenogenes; when true the matching
             // genes are removed.
             if (!changeMode)
             {
-                for (var i = 0; i < genesListForReading.Count; i++)
+                for (var i = 0; i < xenogermGenes.Count; i++)
                 {
                     // Genes the caster already has as xenogenes are skipped, so a second use of
                     // the same pack adds no duplicates.
-                    if (!genes.HasXenogene(genesListForReading[i]))
+                    if (!genes.HasXenogene(xenogermGenes[i]))
                     {
-                        genes.AddGene(genesListForReading[i], true);
+                        genes.AddGene(xenogermGenes[i], true);
                     }
                 }
             }
             else
             {
-                for (var j = 0; j < genesListForReading.Count; j++)
+                for (var j = 0; j < xenogermGenes.Count; j++)
                 {
                     // Genes the caster lacks return null here and are passed over, so a partial
                     // match still removes whatever it finds.
-                    var gene = genes.GetGene(genesListForReading[j]);
+                    var gene = genes.GetGene(xenogermGenes[j]);
                     if (gene != null)
                     {
                         genes.RemoveGene(gene);
@@ -93,7 +93,7 @@ public class AC_GeneEditing : CompAbilityEffect
                 yield return new Command_Action
                 {
                     defaultLabel = "NY_CommandAddGeneMode".Translate(),
-                    icon = Icon.Texture,
+                    icon = AddGeneIcon.Texture,
                     action = ChangeToAddGene
                 };
             }
@@ -102,7 +102,7 @@ public class AC_GeneEditing : CompAbilityEffect
                 yield return new Command_Action
                 {
                     defaultLabel = "NY_CommandRemoveGeneMode".Translate(),
-                    icon = Icon2.Texture,
+                    icon = RemoveGeneIcon.Texture,
                     action = ChangeToRemoveGene
                 };
             }

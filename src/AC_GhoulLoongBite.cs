@@ -84,10 +84,10 @@ public class AC_GhoulLoongBite : CompAbilityEffect
         {
             if (parent.pawn.needs.food != null)
             {
-                var nFood = parent.pawn.needs.food;
+                var food = parent.pawn.needs.food;
                 // Every 100 damage restores one unit of food, so 250 damage dealt adds 2.5 to the
                 // current level.
-                nFood.CurLevel = nFood.CurLevel + (damageResult.totalDamageDealt / 100f);
+                food.CurLevel = food.CurLevel + (damageResult.totalDamageDealt / 100f);
             }
 
             Effecter effecter;

@@ -6,8 +6,8 @@ namespace ForgingDragon;
 
 public class AC_GiveHediffDual : CompAbilityEffect_WithDuration
 {
-    private static readonly CachedTexture Icon = new("UI/Abilities/NY_ChangeMode");
-    private static readonly CachedTexture Icon2 = new("UI/Abilities/NY_ChangeModeAgain");
+    private static readonly CachedTexture InvisibleModeIcon = new("UI/Abilities/NY_ChangeMode");
+    private static readonly CachedTexture UnbreakableModeIcon = new("UI/Abilities/NY_ChangeModeAgain");
 
     private bool changeHediff;
 
@@ -40,13 +40,13 @@ public class AC_GiveHediffDual : CompAbilityEffect_WithDuration
 
         // No earlier copy is removed here, so whether recasting stacks or merges depends on the
         // hediff def.
-        var hediff_main = HediffMaker.MakeHediff(def, pawn);
-        if (hediff_main.TryGetComp<HediffComp_Disappears>() is { } opComp0)
+        var hediff = HediffMaker.MakeHediff(def, pawn);
+        if (hediff.TryGetComp<HediffComp_Disappears>() is { } disappears)
         {
-            opComp0.ticksToDisappear = GenTicks.SecondsToTicks(GetDurationSeconds(pawn));
+            disappears.ticksToDisappear = GenTicks.SecondsToTicks(GetDurationSeconds(pawn));
         }
 
-        pawn.health.AddHediff(hediff_main);
+        pawn.health.AddHediff(hediff);
     }
 
     private void ChangeToInvisible()
@@ -72,7 +72,7 @@ public class AC_GiveHediffDual : CompAbilityEffect_WithDuration
                     yield return new Command_Action
                     {
                         defaultLabel = "NY_CommandInvisibleMode".Translate(),
-                        icon = Icon.Texture,
+                        icon = InvisibleModeIcon.Texture,
                         action = ChangeToInvisible
                     };
                 }
@@ -81,7 +81,7 @@ public class AC_GiveHediffDual : CompAbilityEffect_WithDuration
                     yield return new Command_Action
                     {
                         defaultLabel = "NY_CommandUnbreakableMode".Translate(),
-                        icon = Icon2.Texture,
+                        icon = UnbreakableModeIcon.Texture,
                         action = ChangeToUnbreakable
                     };
                 }

@@ -26,27 +26,27 @@ public class AC_GiveHediffLinkable : CompAbilityEffect_WithDuration
             hediffDef = Props.hediff2;
         }
 
-        var firstHediffOfDef = pawn.health.hediffSet.GetFirstHediffOfDef(hediffDef);
+        var oldHediff = pawn.health.hediffSet.GetFirstHediffOfDef(hediffDef);
         // An existing copy is removed first, so recasting refreshes the duration instead of
         // stacking.
-        if (firstHediffOfDef != null)
+        if (oldHediff != null)
         {
-            pawn.health.RemoveHediff(firstHediffOfDef);
+            pawn.health.RemoveHediff(oldHediff);
         }
 
         var hediff = HediffMaker.MakeHediff(hediffDef, pawn);
-        if (hediff.TryGetComp<HediffComp_Disappears>() is { } opComp0)
+        if (hediff.TryGetComp<HediffComp_Disappears>() is { } disappears)
         {
             // When the hediff can expire, its lifetime is set to the ability's duration for this
             // target.
-            opComp0.ticksToDisappear = GenTicks.SecondsToTicks(GetDurationSeconds(pawn));
+            disappears.ticksToDisappear = GenTicks.SecondsToTicks(GetDurationSeconds(pawn));
         }
 
-        if (hediff.TryGetComp<HediffComp_Link>() is { } opComp)
+        if (hediff.TryGetComp<HediffComp_Link>() is { } link)
         {
             // The link points back to the caster and draws a line between the two pawns.
-            opComp.other = parent.pawn;
-            opComp.drawConnection = true;
+            link.other = parent.pawn;
+            link.drawConnection = true;
         }
 
         pawn.health.AddHediff(hediff);

@@ -38,7 +38,7 @@ public class Bullet_SmartTrace : Bullet
             origin + launchDirNormalized * (cachedDistance * 0.5f) + randOffset;
     }
 
-    private Vector3 BPos(float t)
+    private Vector3 BezierPoint(float t)
     {
         if (!randInitialized)
         {
@@ -53,8 +53,8 @@ public class Bullet_SmartTrace : Bullet
     {
         // The heading is taken from a point slightly earlier on the curve, so the sprite faces
         // along the arc.
-        var prev = BPos(DistanceCoveredFraction - 0.01f);
-        var curr = BPos(DistanceCoveredFraction);
+        var prev = BezierPoint(DistanceCoveredFraction - 0.01f);
+        var curr = BezierPoint(DistanceCoveredFraction);
         var rot = Quaternion.LookRotation(curr - prev);
 
         // The first four ticks are not drawn, hiding the bullet near the muzzle.
@@ -78,7 +78,7 @@ public class Bullet_SmartTrace : Bullet
             if (tickCount >= 4)
             {
                 fleckTick = 0;
-                var curr = BPos(DistanceCoveredFraction);
+                var curr = BezierPoint(DistanceCoveredFraction);
                 // Each tick a trail line joins the last drawn point to the current one.
                 FleckMaker.ConnectingLine(curr, lastPosition, LoongDefOf.NY_fleack_Trail, Map, 0.055f);
                 lastPosition = curr;

@@ -14,18 +14,18 @@ namespace ForgingDragon
         {
             BodyTypeDef bodyType = pawn.story.bodyType;
             HeadTypeDef headType = pawn.story.headType;
-            DragonGeneApparel dragnApparelExt = apparel.GetModExtension<DragonGeneApparel>();
+            DragonGeneApparel dragonApparelExt = apparel.GetModExtension<DragonGeneApparel>();
             // The true branch covers apparel that is not headwear, or that covers the mouth; the
             // else branch covers head and eye gear. In the true branch head types are checked, in
             // the else branch body types.
             if (!(apparel.apparel.LastLayer != ApparelLayerDefOf.Overhead && !apparel.apparel.bodyPartGroups.Contains(BodyPartGroupDefOf.FullHead) && !apparel.apparel.bodyPartGroups.Contains(BodyPartGroupDefOf.UpperHead) && !apparel.apparel.bodyPartGroups.Contains(BodyPartGroupDefOf.Eyes)) || apparel.apparel.bodyPartGroups.Contains(DragonDefOf.Mouth))
             {
                 // Dragon heads reject items that do not declare compatibility.
-                if (dragnApparelExt == null && headType.HasModExtension<DragonGeneBody>())
+                if (dragonApparelExt == null && headType.HasModExtension<DragonGeneBody>())
                 {
                     return false;
                 }
-                if (dragnApparelExt != null && dragnApparelExt.allowedHeadTypes != null && headType != null && !dragnApparelExt.allowedHeadTypes.Contains(headType))
+                if (dragonApparelExt != null && dragonApparelExt.allowedHeadTypes != null && headType != null && !dragonApparelExt.allowedHeadTypes.Contains(headType))
                 {
                     return false;
                 }
@@ -34,11 +34,11 @@ namespace ForgingDragon
             {
                 // Belts are always allowed, and a setting can permit vanilla apparel on dragon
                 // bodies.
-                if (dragnApparelExt == null && bodyType.HasModExtension<DragonGeneBody>() && apparel.apparel.LastLayer != ApparelLayerDefOf.Belt && !NYMod.NYAllowOriginalAppearl)
+                if (dragonApparelExt == null && bodyType.HasModExtension<DragonGeneBody>() && apparel.apparel.LastLayer != ApparelLayerDefOf.Belt && !NYMod.NYAllowOriginalAppearl)
                 {
                     return false;
                 }
-                if (dragnApparelExt != null && dragnApparelExt.allowedBodyTypes != null && bodyType != null && !dragnApparelExt.allowedBodyTypes.Contains(bodyType))
+                if (dragonApparelExt != null && dragonApparelExt.allowedBodyTypes != null && bodyType != null && !dragonApparelExt.allowedBodyTypes.Contains(bodyType))
                 {
                     return false;
                 }
@@ -130,7 +130,7 @@ namespace ForgingDragon
                     // Each matching gene is applied in turn, so with several the last one wins.
                     foreach (Gene gene in geneList)
                     {
-                        DragonGene dragnGeneExt = gene.def.GetModExtension<DragonGene>();
+                        DragonGene dragonGeneExt = gene.def.GetModExtension<DragonGene>();
                         if (gene.def.HasModExtension<DragonGene>() && gene.Active)
                         {
                             // Head types are forced only when emoticons are off, presumably
@@ -140,19 +140,19 @@ namespace ForgingDragon
                                 pawn.story.headType = gene.def.forcedHeadTypes[UnityEngine.Random.Range(0, gene.def.forcedHeadTypes.Count)];
                             }
 
-                            if (dragnGeneExt.forcedBodyTypeBaby != null && pawn.DevelopmentalStage == DevelopmentalStage.Baby)
+                            if (dragonGeneExt.forcedBodyTypeBaby != null && pawn.DevelopmentalStage == DevelopmentalStage.Baby)
                             {
-                                __result = dragnGeneExt.forcedBodyTypeBaby;
+                                __result = dragonGeneExt.forcedBodyTypeBaby;
                                 continue;
                             }
-                            if (dragnGeneExt.forcedBodyTypeChild != null && pawn.DevelopmentalStage == DevelopmentalStage.Child)
+                            if (dragonGeneExt.forcedBodyTypeChild != null && pawn.DevelopmentalStage == DevelopmentalStage.Child)
                             {
-                                __result = dragnGeneExt.forcedBodyTypeChild;
+                                __result = dragonGeneExt.forcedBodyTypeChild;
                                 continue;
                             }
-                            if (dragnGeneExt.forcedBodyType != null && pawn.DevelopmentalStage == DevelopmentalStage.Adult)
+                            if (dragonGeneExt.forcedBodyType != null && pawn.DevelopmentalStage == DevelopmentalStage.Adult)
                             {
-                                __result = dragnGeneExt.forcedBodyType;
+                                __result = dragonGeneExt.forcedBodyType;
                                 continue;
                             }
                         }
@@ -169,8 +169,8 @@ namespace ForgingDragon
             [HarmonyPostfix]
             public static void Notify_GenesChanged_Patch(ref Pawn ___pawn, ref GeneDef addedOrRemovedGene)
             {
-                DragonGene dragnGeneExt = addedOrRemovedGene?.GetModExtension<DragonGene>();
-                if (addedOrRemovedGene != null && dragnGeneExt != null && (dragnGeneExt.forcedBodyType != null || dragnGeneExt.forcedBodyTypeChild != null || dragnGeneExt.forcedBodyTypeBaby != null))
+                DragonGene dragonGeneExt = addedOrRemovedGene?.GetModExtension<DragonGene>();
+                if (addedOrRemovedGene != null && dragonGeneExt != null && (dragonGeneExt.forcedBodyType != null || dragonGeneExt.forcedBodyTypeChild != null || dragonGeneExt.forcedBodyTypeBaby != null))
                 {
                     // Body type is recomputed through the patched generator, so the forced type
                     // for the current life stage applies.
@@ -208,7 +208,7 @@ namespace ForgingDragon
         public static class HeadGraphicForDragon
         {
             [HarmonyPostfix]
-            public static void GraphicFor_Pacth(HeadTypeDef __instance, Pawn pawn, ref Graphic __result)
+            public static void GraphicFor_Patch(HeadTypeDef __instance, Pawn pawn, ref Graphic __result)
             {
                 // Only the pawn's own head is replaced, so the replacement's GetGraphic is left alone.
                 if (__instance != pawn.story.headType)
@@ -234,7 +234,7 @@ namespace ForgingDragon
         public static class BodyGraphicForDragon
         {
             [HarmonyPostfix]
-            public static void GraphicFor_Pacth(Pawn pawn, ref Graphic __result)
+            public static void GraphicFor_Patch(Pawn pawn, ref Graphic __result)
             {
                 // Corpses keep the vanilla graphic; rotting uses the rotten tint with a single
                 // colour.

@@ -64,18 +64,18 @@ namespace ForgingDragon
                                              where hediff.def.countsAsAddedPartOrImplant
                                              select hediff).ToList<Hediff>();
                         if (list.NullOrEmpty()) return;
-                        Hediff hediff2 = list.RandomElement<Hediff>();
-                        if (hediff2.Part == null) return;
-                        if (hediff2.Part.depth == BodyPartDepth.Inside) return;
+                        Hediff implant = list.RandomElement<Hediff>();
+                        if (implant.Part == null) return;
+                        if (implant.Part.depth == BodyPartDepth.Inside) return;
 
-                        if (hediff2.def.spawnThingOnRemoved != null)
+                        if (implant.def.spawnThingOnRemoved != null)
                         {
                             // The removed part's item is dropped at the pawn's feet before the
                             // hediff is removed.
-                            GenSpawn.Spawn(hediff2.def.spawnThingOnRemoved, base.Pawn.Position, base.Pawn.Map);
+                            GenSpawn.Spawn(implant.def.spawnThingOnRemoved, base.Pawn.Position, base.Pawn.Map);
                         }
-                        Messages.Message("NY_RemoveFromGhoulDragon".Translate(base.Pawn.Named("PAWN"), hediff2.Named("HEDIFF")), base.Pawn, MessageTypeDefOf.PositiveEvent);
-                        base.Pawn.health.RemoveHediff(hediff2);
+                        Messages.Message("NY_RemoveFromGhoulDragon".Translate(base.Pawn.Named("PAWN"), implant.Named("HEDIFF")), base.Pawn, MessageTypeDefOf.PositiveEvent);
+                        base.Pawn.health.RemoveHediff(implant);
                         FilthMaker.TryMakeFilth(base.Pawn.Position, base.Pawn.Map, ThingDefOf.Filth_Slime, 4, FilthSourceFlags.None);
                     }
                 }

@@ -27,16 +27,16 @@ namespace ForgingDragon
         /// <summary>
         /// Not saved, so the message is shown again after a reload.
         /// </summary>
-        private bool hasSpeaked = false;
+        private bool hasSpoken = false;
 
         public override void CompPostTick(ref float severityAdjustment)
         {
             if (Pawn.Spawned && Pawn.Map != null)
             {
-                if (Props.text != null && !hasSpeaked)
+                if (Props.text != null && !hasSpoken)
                 {
                     Messages.Message(Props.text, Pawn, MessageTypeDefOf.NegativeEvent);
-                    hasSpeaked = true;
+                    hasSpoken = true;
                 }
             }
         }

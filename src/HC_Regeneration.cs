@@ -69,12 +69,12 @@ namespace ForgingDragon
                 {
                     // Injuries are healed in list order, each up to its full severity, until the
                     // budget runs out.
-                    foreach (Hediff_Injury i in listInjuries)
+                    foreach (Hediff_Injury injury in listInjuries)
                     {
-                        float damageThrown = Mathf.Min(leftToHeal, i.Severity);
-                        leftToHeal -= damageThrown;
-                        i.Heal(damageThrown);
-                        hediffSet.Notify_Regenerated(damageThrown);
+                        float healed = Mathf.Min(leftToHeal, injury.Severity);
+                        leftToHeal -= healed;
+                        injury.Heal(healed);
+                        hediffSet.Notify_Regenerated(healed);
                         if (leftToHeal <= 0)
                         {
                             return;

@@ -48,15 +48,15 @@ namespace ForgingDragon
             HediffSet hediffSet = pawn.health.hediffSet;
             // Only parts with more than ten times the race's health scale are eligible, so small
             // parts are never removed.
-            float healthNum = pawn.RaceProps.baseHealthScale * 10f;
-            List<BodyPartRecord> list = (from part in hediffSet.GetNotMissingParts()
-                                         where hediffSet.GetPartHealth(part) > healthNum
-                                         select part).ToList();
-            if (list.Count == 0) return;
-            BodyPartRecord rec = list.RandomElement();
+            float minPartHealth = pawn.RaceProps.baseHealthScale * 10f;
+            List<BodyPartRecord> largeParts = (from part in hediffSet.GetNotMissingParts()
+                                               where hediffSet.GetPartHealth(part) > minPartHealth
+                                               select part).ToList();
+            if (largeParts.Count == 0) return;
+            BodyPartRecord rec = largeParts.RandomElement();
             // The part is removed outright, with no injury step before it.
-            Hediff d = HediffMaker.MakeHediff(HediffDefOf.MissingBodyPart, pawn, rec);
-            pawn.health.AddHediff(d, rec);
+            Hediff missingPart = HediffMaker.MakeHediff(HediffDefOf.MissingBodyPart, pawn, rec);
+            pawn.health.AddHediff(missingPart, rec);
             Messages.Message("NY_RemovePartByTaoWu".Translate(Pawn.Named("PAWN"), pawn.Named("ENEMY"), rec.def.label), pawn, MessageTypeDefOf.PositiveEvent);
         }
     }

@@ -30,8 +30,8 @@ namespace ForgingDragon
         {
             // The ghoul hediff is only added when the parent is removed because its tend duration
             // expired, not on other removals.
-            HediffComp_TendDuration hediffComp_TendDuration = this.parent.GetComp<HediffComp_TendDuration>();
-            if (hediffComp_TendDuration != null && hediffComp_TendDuration.CompShouldRemove)
+            HediffComp_TendDuration tendDuration = this.parent.GetComp<HediffComp_TendDuration>();
+            if (tendDuration != null && tendDuration.CompShouldRemove)
             {
                 Pawn.health.AddHediff(Props.hediff);
             }

@@ -65,10 +65,10 @@ namespace ForgingDragon
         }
         private void UpdateGunVerbs()
         {
-            foreach (Verb allVerb in GunCompEq.AllVerbs)
+            foreach (Verb verb in GunCompEq.AllVerbs)
             {
-                allVerb.caster = Pawn;
-                allVerb.castCompleteCallback = delegate
+                verb.caster = Pawn;
+                verb.castCompleteCallback = delegate
                 {
                     burstCooldownTicksLeft = AttackVerb.verbProps.defaultCooldownTime.SecondsToTicks();
                 };

@@ -25,12 +25,12 @@ public class HC_DarkPower : HediffComp
         {
             tick = 0;
             var map = Pawn.MapHeld;
-            var passGlow = map?.glowGrid.PsychGlowAt(Pawn.PositionHeld);
+            var psychGlow = map?.glowGrid.PsychGlowAt(Pawn.PositionHeld);
             var isInvisible = Pawn.IsPsychologicallyInvisible();
 
             // Darkness or psychic invisibility raises severity to 2; elsewhere it drops back to 1
             // at the next check.
-            if (passGlow == PsychGlow.Dark || isInvisible)
+            if (psychGlow == PsychGlow.Dark || isInvisible)
             {
                 parent.Severity = 2f;
             }

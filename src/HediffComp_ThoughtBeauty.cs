@@ -35,7 +35,7 @@ public class HC_ThoughtBeauty : HediffComp
             tick = 0;
             // Allowed: colonist, colony slave, colony prisoner or ghoul. Any other pawn, or a
             // non-adult, or one wearing torso or leg clothing, gives no thoughts.
-            if (!Pawn.Spawned || Pawn.Map == null || Pawn.Dead || Pawn.DevelopmentalStage != DevelopmentalStage.Adult || !Pawn.IsColonist && !Pawn.IsSlaveOfColony && !Pawn.IsPrisonerOfColony && !Pawn.IsGhoul || !AsNudity(Pawn))
+            if (!Pawn.Spawned || Pawn.Map == null || Pawn.Dead || Pawn.DevelopmentalStage != DevelopmentalStage.Adult || !Pawn.IsColonist && !Pawn.IsSlaveOfColony && !Pawn.IsPrisonerOfColony && !Pawn.IsGhoul || !IsNude(Pawn))
             {
                 return;
             }
@@ -62,7 +62,7 @@ public class HC_ThoughtBeauty : HediffComp
     /// Nude means no worn apparel that counts as clothing for nudity and covers Torso or Legs. A
     /// pawn with no apparel tracker counts as nude.
     /// </summary>
-    public bool AsNudity(Pawn p)
+    public bool IsNude(Pawn p)
     {
         if (p.apparel == null)
         {

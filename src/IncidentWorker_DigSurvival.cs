@@ -22,18 +22,18 @@ namespace ForgingDragon
                 // player has no spawned pawns.
                 IntVec3 cell = pawns.RandomElement().Position;
 
-                LoongGroundSpawner holder = (LoongGroundSpawner)ThingMaker.MakeThing(LoongDefOf.NY_LoongGroundSpawner);
+                LoongGroundSpawner spawner = (LoongGroundSpawner)ThingMaker.MakeThing(LoongDefOf.NY_LoongGroundSpawner);
 
                 // The pawns come out downed, picked from farmers and hermits of the
                 // NY_ForgingDragonUnion faction.
-                holder.downed = true;
-                holder.faction = LoongDefOf.NY_ForgingDragonUnion;
-                holder.pawnKinds = new List<PawnKindDef>() { LoongDefOf.NY_DragonFarmer, LoongDefOf.NY_DragonHermit };
+                spawner.downed = true;
+                spawner.faction = LoongDefOf.NY_ForgingDragonUnion;
+                spawner.pawnKinds = new List<PawnKindDef>() { LoongDefOf.NY_DragonFarmer, LoongDefOf.NY_DragonHermit };
 
 
-                GenSpawn.Spawn(holder, cell, map);
+                GenSpawn.Spawn(spawner, cell, map);
 
-                SendStandardLetter(this.def.letterLabel, this.def.letterText, LetterDefOf.NegativeEvent, parms, holder, new NamedArgument[0]);
+                SendStandardLetter(this.def.letterLabel, this.def.letterText, LetterDefOf.NegativeEvent, parms, spawner, new NamedArgument[0]);
                 return true;
             }
             return false;

@@ -13,28 +13,28 @@ namespace ForgingDragon
             {
                 return false;
             }
-            IntVec3 intVec;
+            IntVec3 dropCell;
             // Prefers a drop spot close to the colony and falls back to a distant one.
-            if (!DropCellFinder.TryFindRaidDropCenterClose(out intVec, map))
+            if (!DropCellFinder.TryFindRaidDropCenterClose(out dropCell, map))
             {
-                intVec = DropCellFinder.FindRaidDropCenterDistant(map);
+                dropCell = DropCellFinder.FindRaidDropCenterDistant(map);
             }
-            if (intVec.IsValid)
+            if (dropCell.IsValid)
             {
                 // Uses the NY_ForgingDragonUnion faction, or hostile ancients if it is not
                 // present.
                 Faction faction = Find.FactionManager.FirstFactionOfDef(LoongDefOf.NY_ForgingDragonUnion)??Faction.OfAncientsHostile;
 
                 PawnGenerationRequest request = new PawnGenerationRequest(LoongDefOf.NY_LoongFighterTurningGhoul, faction, PawnGenerationContext.NonPlayer, -1, false, false,false,true, false, 1f, false);
-                Pawn p = PawnGenerator.GeneratePawn(request);
-                List<Pawn> pawns = new List<Pawn>() { p };
+                Pawn pawn = PawnGenerator.GeneratePawn(request);
+                List<Pawn> pawns = new List<Pawn>() { pawn };
                 // The berserk state is started after the drop call while the pawn is still in its
                 // pod.
-                DropPodUtility.DropThingsNear(intVec, map, pawns, 110, false);
+                DropPodUtility.DropThingsNear(dropCell, map, pawns, 110, false);
 
-                p.mindState.mentalStateHandler.TryStartMentalState(MentalStateDefOf.Berserk);
+                pawn.mindState.mentalStateHandler.TryStartMentalState(MentalStateDefOf.Berserk);
 
-                SendStandardLetter(this.def.letterLabel, this.def.letterText, LetterDefOf.ThreatSmall, parms, p, new NamedArgument[0]);
+                SendStandardLetter(this.def.letterLabel, this.def.letterText, LetterDefOf.ThreatSmall, parms, pawn, new NamedArgument[0]);
                 return true;
             }
             return false;

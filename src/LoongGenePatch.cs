@@ -50,7 +50,7 @@ public static class LoongGenePatch
             }
             BodyTypeDef bt = pawn.story.bodyType;
             HeadTypeDef ht = pawn.story.headType;
-            DragonGeneApparel lgaExtension = apparel.GetModExtension<DragonGeneApparel>();
+            DragonGeneApparel dragonApparelExt = apparel.GetModExtension<DragonGeneApparel>();
             // Overhead layer or a cover over the full head, upper head, eyes or mouth makes this
             // head apparel. A null group list counts as not head apparel.
             bool isHeadApparel = apparel.apparel.LastLayer == ApparelLayerDefOf.Overhead || apparel.apparel.bodyPartGroups?.Any(g => g == BodyPartGroupDefOf.FullHead || g == BodyPartGroupDefOf.UpperHead || g == BodyPartGroupDefOf.Eyes || g == LoongDefOf.Mouth) == true;
@@ -59,21 +59,21 @@ public static class LoongGenePatch
             {
                 // Apparel with no DragonGeneApparel is refused on dragon heads unless the
                 // original-appearance setting is on.
-                if (lgaExtension == null && ht.HasModExtension<DragonGeneBody>() && !NYMod.NYAllowOriginalAppearl)
+                if (dragonApparelExt == null && ht.HasModExtension<DragonGeneBody>() && !NYMod.NYAllowOriginalAppearl)
                 {
                     return false;
                 }
-                return lgaExtension?.allowedHeadTypes == null || lgaExtension.allowedHeadTypes.Contains(ht);
+                return dragonApparelExt?.allowedHeadTypes == null || dragonApparelExt.allowedHeadTypes.Contains(ht);
             }
 
             // 身体装备检查
-            if (lgaExtension == null && bt.HasModExtension<DragonGeneBody>() && apparel.apparel.LastLayer != ApparelLayerDefOf.Belt && !NYMod.NYAllowOriginalAppearl)
+            if (dragonApparelExt == null && bt.HasModExtension<DragonGeneBody>() && apparel.apparel.LastLayer != ApparelLayerDefOf.Belt && !NYMod.NYAllowOriginalAppearl)
             {
                 return false;
             }
 
             // A null allow list means any type is allowed.
-            return lgaExtension?.allowedBodyTypes == null || lgaExtension.allowedBodyTypes.Contains(bt);
+            return dragonApparelExt?.allowedBodyTypes == null || dragonApparelExt.allowedBodyTypes.Contains(bt);
         }
         catch (Exception ex)
         {
@@ -238,7 +238,7 @@ public static class LoongGenePatch
     public static class HeadGraphicForLoong
     {
         [HarmonyPostfix]
-        public static void GraphicFor_Pacth(HeadTypeDef __instance, Pawn pawn, ref Graphic __result)
+        public static void GraphicFor_Patch(HeadTypeDef __instance, Pawn pawn, ref Graphic __result)
         {
             if (__result == null || pawn.story?.headType == null || __instance != pawn.story.headType)
                 return;
@@ -260,12 +260,12 @@ public static class LoongGenePatch
     public static class BodyGraphicForLoong
     {
         [HarmonyPostfix]
-        public static void GraphicFor_Pacth(Pawn pawn, ref Graphic __result)
+        public static void GraphicFor_Patch(Pawn pawn, ref Graphic __result)
         {
-            DragonGeneBody dgb = pawn.story?.bodyType?.GetModExtension<DragonGeneBody>();
+            DragonGeneBody dragonBody = pawn.story?.bodyType?.GetModExtension<DragonGeneBody>();
             // Dessicated bodies keep the vanilla skeleton. The ghoul body path is used only with
             // Anomaly active.
-            if (dgb != null && pawn.Drawer.renderer.CurRotDrawMode != RotDrawMode.Dessicated)
+            if (dragonBody != null && pawn.Drawer.renderer.CurRotDrawMode != RotDrawMode.Dessicated)
             {
                 string path;
                 if (ModsConfig.AnomalyActive && pawn.IsGhoul)

@@ -28,19 +28,18 @@ public class NYMod : Mod
     public override void DoSettingsWindowContents(Rect inRect)
     {
         base.DoSettingsWindowContents(inRect);
-        Listing_Standard listing_Standard = new()
+        Listing_Standard listing = new()
         {
             ColumnWidth = (inRect.width - 17f) / 2f
         };
-        Listing_Standard listing_Standard2 = listing_Standard;
-        listing_Standard2.Begin(inRect);
+        listing.Begin(inRect);
         Text.Font = GameFont.Small;
-        listing_Standard2.GapLine();
-        listing_Standard2.CheckboxLabeled("NY_AllowOriginalAppearl_Title".Translate(), ref settings.NYAllowOriginalAppearl);
-        listing_Standard2.CheckboxLabeled("NY_AllowLoongJoin_Title".Translate(), ref settings.NYAllowLoongJoin);
-        listing_Standard2.CheckboxLabeled("NY_ForbidContagion_Title".Translate(), ref settings.NYForbidContagion);
-        listing_Standard2.CheckboxLabeled("NY_AllowGhoulLoongKillSelf_Title".Translate(), ref settings.NYAllowGhoulLoongKillSelf);
-        listing_Standard2.End();
+        listing.GapLine();
+        listing.CheckboxLabeled("NY_AllowOriginalAppearl_Title".Translate(), ref settings.NYAllowOriginalAppearl);
+        listing.CheckboxLabeled("NY_AllowLoongJoin_Title".Translate(), ref settings.NYAllowLoongJoin);
+        listing.CheckboxLabeled("NY_ForbidContagion_Title".Translate(), ref settings.NYForbidContagion);
+        listing.CheckboxLabeled("NY_AllowGhoulLoongKillSelf_Title".Translate(), ref settings.NYAllowGhoulLoongKillSelf);
+        listing.End();
     }
     public override string SettingsCategory()
     {

@@ -35,16 +35,16 @@ namespace ForgingDragon
 
             string texPath = null;
             // The node only works when attached to a Gene_Emoticon.
-            var emo = gene as Gene_Emoticon;
-            if (emo == null) return null;
+            var emoticonGene = gene as Gene_Emoticon;
+            if (emoticonGene == null) return null;
             // 获取当前表情
-            if (emo.emoticonData != null)
+            if (emoticonGene.emoticonData != null)
             {
-                if (emo.emoticonData.currentEmoticon == EmoticonType.Closed)
+                if (emoticonGene.emoticonData.currentEmoticon == EmoticonType.Closed)
                 {
                     texPath = emoticonProps.blinkEmoticon;
                 }
-                else if (emo.emoticonData.currentEmoticon == EmoticonType.Normal)
+                else if (emoticonGene.emoticonData.currentEmoticon == EmoticonType.Normal)
                 {
                     texPath = emoticonProps.defaultEmoticon;
                 }

@@ -12,9 +12,9 @@ namespace ForgingDragon
             // Generation is skipped; turning a dragon into a ghoul adds the ghoul gene once.
             if (!PawnGenerator.IsBeingGenerated(__instance.pawn) && __instance.Active)
             {
-                DragonGene dragnGeneExt = __instance.def.GetModExtension<DragonGene>();
+                DragonGene dragonGeneExt = __instance.def.GetModExtension<DragonGene>();
                 // The HasActiveGene check stops the gene being added again on each reset.
-                if (dragnGeneExt != null && dragnGeneExt.GhoulDragon && __instance.pawn.IsGhoul && !__instance.pawn.genes.HasActiveGene(LoongDefOf.NY_gene_ForgingDragonGhoul))
+                if (dragonGeneExt != null && dragonGeneExt.GhoulDragon && __instance.pawn.IsGhoul && !__instance.pawn.genes.HasActiveGene(LoongDefOf.NY_gene_ForgingDragonGhoul))
                 {
                     __instance.pawn.genes.AddGene(LoongDefOf.NY_gene_ForgingDragonGhoul, false);
                 }

@@ -23,8 +23,8 @@ namespace ForgingDragon
     /// </summary>
     public class TC_JoinPawn : ThingComp
     {
-        private int ticksleft;
-        private CompRefuelable comp;
+        private int ticksLeft;
+        private CompRefuelable refuelable;
 
         public new TCP_JoinPawn Props => (TCP_JoinPawn)this.props;
 
@@ -33,9 +33,9 @@ namespace ForgingDragon
             // On a fresh spawn the countdown restarts. After a load, the saved value is kept.
             if (!respawningAfterLoad)
             {
-                this.ticksleft = this.Props.ticks;
+                this.ticksLeft = this.Props.ticks;
             }
-            this.comp = this.parent.GetComp<CompRefuelable>();
+            this.refuelable = this.parent.GetComp<CompRefuelable>();
         }
 
         public override void CompTick()
@@ -45,29 +45,29 @@ namespace ForgingDragon
             if (this.parent.Position.Fogged(this.parent.Map)) return;
             // The countdown pauses while the beacon is unspawned, fogged, or out of fuel. A beacon
             // without a fuel comp always counts down.
-            if (this.comp != null && !this.comp.HasFuel) return;
+            if (this.refuelable != null && !this.refuelable.HasFuel) return;
 
-            this.ticksleft--;
-            if (this.ticksleft <= 0)
+            this.ticksLeft--;
+            if (this.ticksLeft <= 0)
             {
                 // The timer resets whether or not the roll passes. With the defaults (60000 ticks
                 // and 30 points), that is one roll per day at a 0.3 chance.
-                ticksleft = Props.ticks;
+                ticksLeft = Props.ticks;
                 if (Rand.Chance(Props.point / 100f) && Props.pawnKind != null && Props.quest != null && NYMod.NYAllowLoongJoin)
                 {
-                    Slate vars = new Slate();
-                    vars.Set("map", this.parent.Map);
+                    Slate slate = new Slate();
+                    slate.Set("map", this.parent.Map);
                     // The quest node reads this key to generate the joiner instead of its fallback
                     // pawn.
-                    vars.Set("overridePawnGenParams", new PawnGenerationRequest(Props.pawnKind, Find.FactionManager.FirstFactionOfDef(LoongDefOf.NY_ForgingDragonUnion), PawnGenerationContext.NonPlayer, -1));
-                    QuestUtility.GenerateQuestAndMakeAvailable(Props.quest, vars);
+                    slate.Set("overridePawnGenParams", new PawnGenerationRequest(Props.pawnKind, Find.FactionManager.FirstFactionOfDef(LoongDefOf.NY_ForgingDragonUnion), PawnGenerationContext.NonPlayer, -1));
+                    QuestUtility.GenerateQuestAndMakeAvailable(Props.quest, slate);
                 }
             }
         }
 
         public override void PostExposeData()
         {
-            Scribe_Values.Look(ref ticksleft, "ticksleft");
+            Scribe_Values.Look(ref ticksLeft, "ticksleft");
         }
     }
 }

@@ -9,17 +9,17 @@ namespace ForgingDragon
 
         protected override bool TryCastShot()
         {
-            bool canShot = base.TryCastShot();
+            bool shotFired = base.TryCastShot();
             // Damage is applied only after a successful shot. With checkGene set, casters with a
             // loong gene are exempt; without it, every caster is hit.
-            if (canShot && ((VerbProps.checkGene && !this.CasterPawn.genes.HasLoongGene()) || !VerbProps.checkGene))
+            if (shotFired && ((VerbProps.checkGene && !this.CasterPawn.genes.HasLoongGene()) || !VerbProps.checkGene))
             {
                 // The caster is recorded as the instigator and the weapon def as the source.
                 // Passing no body part leaves the hit part to the damage worker.
                 DamageInfo dinfo = new DamageInfo(VerbProps.damageDef, VerbProps.damageAmount, 0f, -1f, this.caster, null, this.EquipmentSource.def);
                 this.CasterPawn.TakeDamage(dinfo);
             }
-            return canShot;
+            return shotFired;
         }
     }
 

@@ -20,16 +20,16 @@ namespace ForgingDragon
                 return false;
             }
 
-            ThingDef projectile = this.Projectile;
-            if (projectile == null)
+            ThingDef projectileDef = this.Projectile;
+            if (projectileDef == null)
             {
                 return false;
             }
 
-            bool flag = this.TryFindShootLineFromTo(this.caster.Position, this.currentTarget, out var resultingLine, forceNormalBullet: false);
+            bool hasLineOfSight = this.TryFindShootLineFromTo(this.caster.Position, this.currentTarget, out var resultingLine, forceNormalBullet: false);
             // A missing line of sight ends the shot only when the verb is set to stop bursts
             // without line of sight.
-            if (this.verbProps.stopBurstWithoutLos && !flag)
+            if (this.verbProps.stopBurstWithoutLos && !hasLineOfSight)
             {
                 return false;
             }
@@ -42,25 +42,25 @@ namespace ForgingDragon
             }
 
             this.lastShotTick = Find.TickManager.TicksGame;
-            Thing manningPawn = this.caster;
+            Thing launcher = this.caster;
             Thing equipmentSource = this.EquipmentSource;
             CompMannable compMannable = this.caster.TryGetComp<CompMannable>();
             // For a manned turret, the operator is credited as the launcher and the turret as the
             // equipment.
             if (compMannable?.ManningPawn != null)
             {
-                manningPawn = compMannable.ManningPawn;
+                launcher = compMannable.ManningPawn;
                 equipmentSource = this.caster;
             }
 
             Vector3 drawPos = this.caster.DrawPos;
-            Projectile projectile2 = (Projectile)GenSpawn.Spawn(projectile, resultingLine.Source, this.caster.Map);
+            Projectile projectile = (Projectile)GenSpawn.Spawn(projectileDef, resultingLine.Source, this.caster.Map);
             ShotReport shotReport = ShotReport.HitReportFor(this.caster, this, this.currentTarget);
-            if (projectile2 != null)
+            if (projectile != null)
             {
-                resultingLine.ChangeDestToMissWild_NewTemp(shotReport.AimOnTargetChance_StandardTarget, projectile2.def.projectile.flyOverhead, this.caster.Map);
+                resultingLine.ChangeDestToMissWild_NewTemp(shotReport.AimOnTargetChance_StandardTarget, projectile.def.projectile.flyOverhead, this.caster.Map);
                 ProjectileHitFlags projectileHitFlags = ProjectileHitFlags.IntendedTarget;
-                projectile2.Launch(manningPawn, drawPos, this.currentTarget, this.currentTarget, projectileHitFlags, false, equipmentSource);
+                projectile.Launch(launcher, drawPos, this.currentTarget, this.currentTarget, projectileHitFlags, false, equipmentSource);
                 // Shots are counted only for pawn casters.
                 if (this.CasterIsPawn)
                 {
