@@ -1,6 +1,5 @@
 using HarmonyLib;
 using RimWorld;
-using System.Runtime.Remoting.Messaging;
 using UnityEngine;
 using Verse;
 

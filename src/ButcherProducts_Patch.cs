@@ -1,7 +1,6 @@
 using HarmonyLib;
 using RimWorld;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Messaging;
 using UnityEngine;
 using Verse;
 

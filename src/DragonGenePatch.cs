@@ -112,9 +112,7 @@ namespace ForgingDragon
                     {
                         cantReason = "NY_NotFitBody".Translate();
                     }
-                    return;
                 }
-                return;
             }
         }
 
@@ -157,9 +155,7 @@ namespace ForgingDragon
                             }
                         }
                     }
-                    return;
                 }
-                return;
             }
         }
 
@@ -198,7 +194,6 @@ namespace ForgingDragon
                         pawn.story.bodyType = bodyTypeDef;
                     }
                 }
-                return;
             }
         }
 
@@ -223,9 +218,7 @@ namespace ForgingDragon
                 if (__result != null && pawn.IsGhoul && pawn.story.bodyType.HasModExtension<DragonGeneBody>())
                 {
                     __result = LoongDefOf.ForgingDragonHeadGhoul.GetGraphic(pawn, Color.white);
-                    return;
                 }
-                return;
             }
         }
 
@@ -258,9 +251,7 @@ namespace ForgingDragon
                     }
                     // CutoutComplex takes the hair colour as its second colour mask.
                     __result = GraphicDatabase.Get<Graphic_Multi>(bodyNakedGraphicPath, ShaderDatabase.CutoutComplex, Vector2.one, skinColor, hairColor);
-                    return;
                 }
-                return;
             }
         }
 

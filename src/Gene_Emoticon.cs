@@ -35,7 +35,6 @@ namespace ForgingDragon
         private int ticks = 0;
 
         public Gene_Emoticon()
-            : base()
         {
             this.blinkData = new BlinkData();
             this.emoticonData = new EmoticonData();

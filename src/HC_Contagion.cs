@@ -57,10 +57,9 @@ namespace ForgingDragon
                 // The mod setting turns off spreading only. The checks above still run.
                 if (NYMod.NYForbidContagion) return;
 
-                IntVec3 vec = this.Pawn.Position;
                 // Radius 1 with the centre included covers the carrier's own cell and the eight
                 // cells around it.
-                foreach (Thing thing in GenRadial.RadialDistinctThingsAround(vec, this.Pawn.Map, 1, true))
+                foreach (Thing thing in GenRadial.RadialDistinctThingsAround(this.Pawn.Position, this.Pawn.Map, 1, true))
                 {
                     if (thing is Pawn pawn && pawn != this.Pawn && pawn.RaceProps.Humanlike && !pawn.Dead && !pawn.IsMutant)
                     {

@@ -32,7 +32,7 @@ public class HC_SinnerTraits : HediffComp
             // RandomElement on an empty list can give null; the null check covers it. A trait the
             // pawn already has is not gained twice.
             TraitDef traitDef = Props.traits.RandomElement();
-            if (traitDef != null && !(Pawn.story.traits.HasTrait(traitDef)))
+            if (traitDef != null && !Pawn.story.traits.HasTrait(traitDef))
             {
                 Pawn.story.traits.GainTrait(new Trait(traitDef));
             }
@@ -51,7 +51,7 @@ public class HC_SinnerTraits : HediffComp
             // certain.
             if (!Pawn.Dead)
             {
-                Pawn.Kill(new DamageInfo?());
+                Pawn.Kill(null);
             }
         }
     }

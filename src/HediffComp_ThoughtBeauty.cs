@@ -45,12 +45,10 @@ public class HC_ThoughtBeauty : HediffComp
             {
                 Pawn.needs.mood.thoughts.memories.TryGainMemory(LoongDefOf.NY_thought_BeautyPC);
             }
-            IntVec3 position = Pawn.Position;
             // Radius comes from Props, default 3 cells. The bearer itself is excluded below.
-            foreach (Thing thing in GenRadial.RadialDistinctThingsAround(position, Pawn.Map, Props.radius, true))
+            foreach (Thing thing in GenRadial.RadialDistinctThingsAround(Pawn.Position, Pawn.Map, Props.radius, true))
             {
-                Pawn pawn;
-                if ((pawn = (thing as Pawn)) != null && pawn != Pawn && (pawn.IsColonist || pawn.IsSlaveOfColony || pawn.IsPrisonerOfColony) && pawn.needs?.mood?.thoughts != null && pawn.DevelopmentalStage == DevelopmentalStage.Adult)
+                if (thing is Pawn pawn && pawn != Pawn && (pawn.IsColonist || pawn.IsSlaveOfColony || pawn.IsPrisonerOfColony) && pawn.needs?.mood?.thoughts != null && pawn.DevelopmentalStage == DevelopmentalStage.Adult)
                 {
                     pawn.needs.mood.thoughts.memories.TryGainMemory(Props.giveThought);
                 }

@@ -33,7 +33,7 @@ namespace ForgingDragon
 
                 GenSpawn.Spawn(spawner, cell, map);
 
-                SendStandardLetter(this.def.letterLabel, this.def.letterText, LetterDefOf.NegativeEvent, parms, spawner, new NamedArgument[0]);
+                SendStandardLetter(this.def.letterLabel, this.def.letterText, LetterDefOf.NegativeEvent, parms, spawner);
                 return true;
             }
             return false;

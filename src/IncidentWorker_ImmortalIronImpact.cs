@@ -21,7 +21,7 @@ namespace ForgingDragon
 		/// </summary>
 		protected override Letter MakeLetter(Skyfaller meteorite, List<Thing> contents)
 		{
-			return LetterMaker.MakeLetter((TaggedString)base.def.letterLabel, (TaggedString)base.def.letterText, LetterDefOf.PositiveEvent, (LookTargets)new TargetInfo(meteorite.Position, meteorite.Map, false), (Faction)null);
+			return LetterMaker.MakeLetter(def.letterLabel, def.letterText, LetterDefOf.PositiveEvent, new TargetInfo(meteorite.Position, meteorite.Map, false));
         }
 	}
 }

@@ -34,7 +34,7 @@ namespace ForgingDragon
 
                 pawn.mindState.mentalStateHandler.TryStartMentalState(MentalStateDefOf.Berserk);
 
-                SendStandardLetter(this.def.letterLabel, this.def.letterText, LetterDefOf.ThreatSmall, parms, pawn, new NamedArgument[0]);
+                SendStandardLetter(this.def.letterLabel, this.def.letterText, LetterDefOf.ThreatSmall, parms, pawn);
                 return true;
             }
             return false;

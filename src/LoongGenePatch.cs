@@ -89,12 +89,12 @@ public static class LoongGenePatch
 
     public static bool HasLoongGene(this Pawn_GeneTracker genes)
     {
-        return genes != null && GeneDefs.Any(new Func<GeneDef, bool>(genes.HasEndogene));
+        return genes != null && GeneDefs.Any(genes.HasEndogene);
     }
 
     public static bool LoongGeneInList(List<GeneDef> genes)
     {
-        return genes != null && GeneDefs.Any(new Func<GeneDef, bool>(genes.Contains));
+        return genes != null && GeneDefs.Any(genes.Contains);
     }
 
     /// <summary>
@@ -154,8 +154,7 @@ public static class LoongGenePatch
 
                 if (gene.def.forcedHeadTypes != null && !gene.def.forcedHeadTypes.Contains(pawn.story.headType))
                 {
-                    pawn.story.headType = (from g in gene.def.forcedHeadTypes
-                                           select g).RandomElement();
+                    pawn.story.headType = gene.def.forcedHeadTypes.RandomElement();
                 }
 
                 switch (developmentalStage)
@@ -274,7 +273,7 @@ public static class LoongGenePatch
                 }
                 else
                 {
-                    path = (pawn.story.bodyType).bodyNakedGraphicPath;
+                    path = pawn.story.bodyType.bodyNakedGraphicPath;
                 }
                 Color skinColor = pawn.story.SkinColor;
                 if (pawn.Drawer.renderer.CurRotDrawMode == RotDrawMode.Rotting)

@@ -48,7 +48,7 @@ namespace ForgingDragon
             }
 
             // A lord is created only when at least one pawn was spawned.
-            if (newPawns.Any() && raid) // Raid
+            if (newPawns.Any() && raid)
             {
                 LordMaker.MakeNewLord(f, new LordJob_AssaultColony(f, true, false, false, false, true), map, newPawns);
             }

@@ -30,14 +30,14 @@ namespace ForgingDragon
 			// With no surgeon, the hediff is added without a failure roll or a tale.
 			if (billDoer != null)
 			{
-				if (base.CheckSurgeryFail(billDoer, pawn, ingredients, part, bill))
+				if (CheckSurgeryFail(billDoer, pawn, ingredients, part, bill))
 				{
 					// A failed surgery adds nothing.
 					return;
 				}
 				TaleRecorder.RecordTale(TaleDefOf.DidSurgery, billDoer, pawn);
 			}
-			pawn.health.AddHediff(base.recipe.addsHediff, part);
+			pawn.health.AddHediff(recipe.addsHediff, part);
 		}
 	}
 }

@@ -18,10 +18,7 @@ namespace ForgingDragon
                 {
                     __instance.pawn.genes.AddGene(LoongDefOf.NY_gene_ForgingDragonGhoul, false);
                 }
-
-                return;
             }
-            return;
         }
     }
 }

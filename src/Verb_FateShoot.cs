@@ -59,8 +59,7 @@ namespace ForgingDragon
             if (projectile != null)
             {
                 resultingLine.ChangeDestToMissWild_NewTemp(shotReport.AimOnTargetChance_StandardTarget, projectile.def.projectile.flyOverhead, this.caster.Map);
-                ProjectileHitFlags projectileHitFlags = ProjectileHitFlags.IntendedTarget;
-                projectile.Launch(launcher, drawPos, this.currentTarget, this.currentTarget, projectileHitFlags, false, equipmentSource);
+                projectile.Launch(launcher, drawPos, this.currentTarget, this.currentTarget, ProjectileHitFlags.IntendedTarget, false, equipmentSource);
                 // Shots are counted only for pawn casters.
                 if (this.CasterIsPawn)
                 {
