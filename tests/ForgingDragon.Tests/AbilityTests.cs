@@ -22,7 +22,7 @@ public class AbilityTests : ModTest
     private static HediffDef Timed(params HediffCompProperties[] more) => HediffDefWith(typeof(HediffWithComps), more.Append(new HediffCompProperties_Disappears()).ToArray());
 
     [Fact]
-    public void J16_GeneEditingAddsThenRemovesXenogermGenes()
+    public void GeneEditingAddsThenRemovesXenogermGenes()
     {
         var p = MakePawn();
         p.drafter.Drafted = true;
@@ -54,7 +54,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J17_GhoulBiteTargetsLabelsAndFeeds()
+    public void GhoulBiteTargetsLabelsAndFeeds()
     {
         var p = MakePawn();
         var c = Give<AC_GhoulLoongBite>(p, new ACP_GhoulLoongBite());
@@ -83,7 +83,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J18_DualHediffFlipsWithGizmo()
+    public void DualHediffFlipsWithGizmo()
     {
         var p = MakePawn();
         p.drafter.Drafted = true;
@@ -101,7 +101,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J19_LinkableHediffSelfOrLinkedOther()
+    public void LinkableHediffSelfOrLinkedOther()
     {
         var p = MakePawn();
         HediffDef h1 = Timed(), h2 = Timed(new HediffCompProperties { compClass = typeof(HediffComp_Link) });
@@ -121,7 +121,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J20_TailBombSparesCaster()
+    public void TailBombSparesCaster()
     {
         var p = MakePawn();
         var c = Give<AC_TailBomb>(p, new ACP_TailBomb { radius = 3f, damageType = DamageDefOf.Cut, damageAmount = 5 });
@@ -134,7 +134,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J21_MaturePlantGrowsFully()
+    public void MaturePlantGrowsFully()
     {
         var c = Give<AC_MaturePlant>(MakePawn(), new ACP_MaturePlant());
         var plant = (Plant)GenSpawn.Spawn(new ThingDef { defName = "TestPlant", thingClass = typeof(Plant), plant = new() { growDays = 2f } }, new IntVec3(5, 0, 5), map);
@@ -147,7 +147,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J22_FoodCostPaidOrDisabled()
+    public void FoodCostPaidOrDisabled()
     {
         var p = MakePawn();
         var props = new ACP_PawnFoodCost { foodCost = 0.3f };
@@ -163,7 +163,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J23_AITargetsOnlyHostilePawns()
+    public void AITargetsOnlyHostilePawns()
     {
         var c = Give<AC_TargetForAI>(MakePawn(), new ACP_TargetForAI());
         var other = Find.FactionManager.FirstFactionOfDef(Def<FactionDef>("Ancients"));
@@ -178,7 +178,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J24_ApparelGivesAbilityWhileWorn()
+    public void ApparelGivesAbilityWhileWorn()
     {
         var p = MakePawn();
         var ab = AbilityWith(new ACP_TargetForAI());
@@ -194,7 +194,7 @@ public class AbilityTests : ModTest
     }
 
     [Fact]
-    public void J25_LoongJumpRangeFromMoveSpeed()
+    public void LoongJumpRangeFromMoveSpeed()
     {
         var p = MakePawn();
         Assert.Equal(4.9f, new Verb_LoongJump { caster = p, verbProps = new() { range = 2f } }.EffectiveRange, 4);

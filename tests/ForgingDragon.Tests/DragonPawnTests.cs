@@ -26,7 +26,7 @@ public class DragonPawnTests : ModTest
     static bool Can(Apparel a, Pawn p) => EquipmentUtility.CanEquip(a, p, out _) && a.def.apparel.PawnCanWear(p);
 
     [Fact]
-    public void J3_ApparelFit()
+    public void ApparelFit()
     {
         var d = MakeDragon();
         var h = MakePawn(x: 12);
@@ -54,7 +54,7 @@ public class DragonPawnTests : ModTest
     }
 
     [Fact]
-    public void J4_BodyAndHeadTypes()
+    public void BodyAndHeadTypes()
     {
         foreach (float age in new[] { 1f, 5f, 25f })
         {
@@ -96,7 +96,7 @@ public class DragonPawnTests : ModTest
     }
 
     [Fact]
-    public void J5_ChildBodyKeptOnLoad()
+    public void ChildBodyKeptOnLoad()
     {
         var c = MakeDragon(5f);
         var s = Scribe.LoadFromXml<Pawn_StoryTracker>(Scribe.SaveToXml(c.story), c);
@@ -105,7 +105,7 @@ public class DragonPawnTests : ModTest
     }
 
     [Fact]
-    public void J6_Graphics()
+    public void Graphics()
     {
         var d = MakeDragon();
         var body = d.Drawer.renderer.renderTree.nodes.OfType<PawnRenderNode_Body>().Single();

@@ -18,7 +18,7 @@ public class GeneTests : ModTest
     }
 
     [Fact]
-    public void J7_GeneEffectsFollowTheGene()
+    public void GeneEffectsFollowTheGene()
     {
         var p = MakePawn();
         p.gender = Gender.Male;
@@ -40,7 +40,7 @@ public class GeneTests : ModTest
     }
 
     [Fact]
-    public void J8_ButcheringGivesCustomProducts()
+    public void ButcheringGivesCustomProducts()
     {
         var p = MakePawn();
         p.genes.AddGene(TestGene(), true);
@@ -52,7 +52,7 @@ public class GeneTests : ModTest
     }
 
     [Fact]
-    public void J9_DragonBabyTakesMotherXenotype()
+    public void DragonBabyTakesMotherXenotype()
     {
         var mom = MakeDragon();
         var genes = new List<GeneDef> { LoongDefOf.NY_gene_ForgingDragonCB };
@@ -63,7 +63,7 @@ public class GeneTests : ModTest
     }
 
     [Fact]
-    public void J10_NoRelationsWithDragons()
+    public void NoRelationsWithDragons()
     {
         Pawn d = MakeDragon(), a = MakePawn(x: 12), b = MakePawn(x: 14, faction: Find.FactionManager.AllFactionsListForReading.First(f => f != Faction.OfPlayer));
         var w = new PawnRelationWorker();
@@ -73,7 +73,7 @@ public class GeneTests : ModTest
     }
 
     [Fact]
-    public void J11_GhoulDragon()
+    public void GhoulDragon()
     {
         var ext = LoongDefOf.NY_gene_ForgingDragonCB.GetModExtension<DragonGene>();
         var d = MakeDragon();

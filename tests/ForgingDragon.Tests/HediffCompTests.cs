@@ -19,7 +19,7 @@ public class HediffCompTests : ModTest
     static int Count(Pawn p, HediffDef d) => p.health.hediffSet.hediffs.Count(h => h.def == d);
 
     [Fact]
-    public void J30_AddThingDropsItemNearPawn()
+    public void AddThingDropsItemNearPawn()
     {
         var p = MakePawn();
         Add(p, new HCP_AddThing { thingDef = Steel });
@@ -27,7 +27,7 @@ public class HediffCompTests : ModTest
     }
 
     [Fact]
-    public void J31_AddInjuryPermanentPainless()
+    public void AddInjuryPermanentPainless()
     {
         var p = MakePawn();
         Add(p, new HCP_AddInjury { bodyPart = Def<BodyPartDef>("Leg"), damage = DamageDefOf.Cut, damageAmount = 7f });
@@ -39,11 +39,11 @@ public class HediffCompTests : ModTest
     }
 
     [Fact]
-    public void J32_BloodExtracter()
+    public void BloodExtracter()
     {
         var p = MakePawn();
         var def = HediffDefWith(typeof(HediffWithComps), new HCP_BloodExtracter { thing = Steel, needTime = 7500 });
-        def.defName = "NY_J32";
+        def.defName = "NY_BloodExtracterTest";
         DefDatabase<HediffDef>.Add(def);
         var h = p.health.AddHediff(def);
         Tick(2600);
@@ -61,11 +61,11 @@ public class HediffCompTests : ModTest
     }
 
     [Fact]
-    public void J33_Contagion()
+    public void Contagion()
     {
         var a = MakePawn();
         var b = MakePawn(x: 11);
-        var gene = new GeneDef { defName = "NY_J33Gene", label = "j33" };
+        var gene = new GeneDef { defName = "NY_ContagionExcludeGene", label = "contagion exclude" };
         var left = HediffDefWith(typeof(Hediff));
         var h = Add(a, new HCP_Contagion { Infectivity = 2f, excludeGene = gene, leftHediff = left }, new HediffCompProperties { compClass = typeof(HediffComp_Immunizable) });
         NYMod.settings.NYForbidContagion = true;
@@ -96,7 +96,7 @@ public class HediffCompTests : ModTest
     }
 
     [Fact]
-    public void J34_DamageExplodeOncePerIntervalSparingPawn()
+    public void DamageExplodeOncePerIntervalSparingPawn()
     {
         var p = MakePawn();
         var o = MakePawn(x: 11);
@@ -114,7 +114,7 @@ public class HediffCompTests : ModTest
     }
 
     [Fact]
-    public void J35_GhostKeepsOverlay()
+    public void GhostKeepsOverlay()
     {
         var p = MakePawn();
         var md = Def<ThingDef>("Mote_XenogermImplantation");
@@ -129,7 +129,7 @@ public class HediffCompTests : ModTest
     }
 
     [Fact]
-    public void J36_HurtConsume()
+    public void HurtConsume()
     {
         var p = MakePawn();
         var s = new SoundDef();
@@ -153,7 +153,7 @@ public class HediffCompTests : ModTest
     }
 
     [Fact]
-    public void J37_HurtShareDamagesLinkedPawn()
+    public void HurtShareDamagesLinkedPawn()
     {
         var a = MakePawn();
         var b = MakePawn(x: 15);
@@ -164,7 +164,7 @@ public class HediffCompTests : ModTest
     }
 
     [Fact]
-    public void J38_HurtIncrease()
+    public void HurtIncrease()
     {
         var p = MakePawn();
         var d = HediffDefWith(typeof(Hediff));

@@ -7,7 +7,7 @@ namespace ForgingDragon.Tests;
 public class HediffTests : ModTest
 {
     [Fact]
-    public void J14_SeverityLabels()
+    public void SeverityLabels()
     {
         Pawn pawn = MakePawn();
         Hediff num = HediffMaker.MakeHediff(HediffDefWith(typeof(Hediff_SeverityNum)), pawn);

@@ -10,7 +10,7 @@ namespace ForgingDragon.Tests;
 public class StartTests : ModTest
 {
     [Fact]
-    public void J1_StartLoadsModAppliesPatchesAndBindsDefOfs()
+    public void StartLoadsModAppliesPatchesAndBindsDefOfs()
     {
         Assert.IsType<NYMod>(LoadedModManager.ModHandles.Single());
         Assert.Equal("forgingdragon.ny", LoadedModManager.RunningModsListForReading[0].PackageId);
@@ -23,7 +23,7 @@ public class StartTests : ModTest
     }
 
     [Fact]
-    public void J2_SettingsWindowFlipsAndSaves()
+    public void SettingsWindowFlipsAndSaves()
     {
         Mod mod = LoadedModManager.ModHandles[0];
         Assert.Equal("Forging Dragon", mod.SettingsCategory());

@@ -8,7 +8,7 @@ namespace ForgingDragon.Tests;
 public class SurgeryEmoticonTests : ModTest
 {
     [Fact]
-    public void J12_LoongSurgeryOfferedOnFreePartsAndApplied()
+    public void LoongSurgeryOfferedOnFreePartsAndApplied()
     {
         var hd = HediffDefWith(typeof(HediffWithComps));
         var r = new RecipeDef { workerClass = typeof(Recipe_LoongSurgery), addsHediff = hd, appliedOnFixedBodyParts = { Def<BodyPartDef>("Eye") }, incompatibleWithHediffTags = new() { "X" } };
@@ -36,7 +36,7 @@ public class SurgeryEmoticonTests : ModTest
     }
 
     [Fact]
-    public void J13_HediffTextOnNoPartIsLabel()
+    public void HediffTextOnNoPartIsLabel()
     {
         var hd = HediffDefWith(typeof(Hediff));
         var eye = MakePawn().RaceProps.body.AllParts.First(p => p.def.defName == "Eye");
@@ -45,7 +45,7 @@ public class SurgeryEmoticonTests : ModTest
     }
 
     [Fact]
-    public void J15_EmoticonBlinksSleepsAndPicksTexture()
+    public void EmoticonBlinksSleepsAndPicksTexture()
     {
         var gd = new GeneDef { geneClass = typeof(Gene_Emoticon), renderNodeProperties = new() { new PawnRenderNodeProperties_Emoticon { defaultEmoticon = "Open", blinkEmoticon = "Shut" } } };
         Pawn p = MakeDragon();

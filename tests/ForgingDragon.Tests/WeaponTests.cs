@@ -31,7 +31,7 @@ public class WeaponTests : ModTest
     private List<Projectile> Shots(Map m) => m.listerThings.AllThings.OfType<Projectile>().ToList();
 
     [Fact]
-    public void J26_FateShotLaunchesAtTargetCountsAndUsesCharge()
+    public void FateShotLaunchesAtTargetCountsAndUsesCharge()
     {
         Pawn p = MakePawn(), t = MakePawn(x: 15);
         ThingDef def = Gun(new VerbProperties { verbClass = typeof(Verb_FateShoot) });
@@ -57,7 +57,7 @@ public class WeaponTests : ModTest
     }
 
     [Fact]
-    public void J27_SelfDamagingShotHurtsCasterUnlessDragonWithCheckGene()
+    public void SelfDamagingShotHurtsCasterUnlessDragonWithCheckGene()
     {
         Pawn t = MakePawn(x: 20);
         foreach (var (p, check, hurt) in new[] { (MakePawn(), true, true), (MakeDragon(x: 5), true, false), (MakeDragon(x: 6), false, true) })
@@ -69,7 +69,7 @@ public class WeaponTests : ModTest
     }
 
     [Fact]
-    public void J28_SmartTraceTrailsAndDrawsFromTick4ThenHits()
+    public void SmartTraceTrailsAndDrawsFromTick4ThenHits()
     {
         Pawn p = MakePawn(x: 8), t = MakePawn(x: 27);
         Equip(p, Gun(new VerbProperties { verbClass = typeof(Verb_FateShoot) }, typeof(Bullet_SmartTrace))).TryStartCastOn(t);
@@ -92,7 +92,7 @@ public class WeaponTests : ModTest
     }
 
     [Fact]
-    public void J29_TurretShootsWhileDraftedCoolsDownAndSurvivesSaveLoad()
+    public void TurretShootsWhileDraftedCoolsDownAndSurvivesSaveLoad()
     {
         Pawn p = MakePawn();
         MakePawn(faction: Faction.OfAncientsHostile, x: 16);

@@ -17,7 +17,7 @@ public class WorldEventTests : ModTest
     private static Letter Letter => Find.LetterStack.LettersListForReading.Single();
 
     [Fact]
-    public void J48_DigSurvivalOpensDownedUnionPawns()
+    public void DigSurvivalOpensDownedUnionPawns()
     {
         Assert.False(Run(typeof(IncidentWorker_DigSurvival)));
         Pawn c = MakePawn();
@@ -36,7 +36,7 @@ public class WorldEventTests : ModTest
     }
 
     [Fact]
-    public void J49_ImmortalIronMeteorite()
+    public void ImmortalIronMeteorite()
     {
         Assert.True(Run(typeof(IncidentWorker_ImmortalIronImpact)));
         Assert.Equal(LetterDefOf.PositiveEvent, Letter.def);
@@ -49,7 +49,7 @@ public class WorldEventTests : ModTest
     }
 
     [Fact]
-    public void J50_BerserkGhoulFighterDropsByPod()
+    public void BerserkGhoulFighterDropsByPod()
     {
         MakePawn();
         Assert.True(Run(typeof(IncidentWorker_TurningGhoulPod)));
@@ -67,7 +67,7 @@ public class WorldEventTests : ModTest
     }
 
     [Fact]
-    public void J51_SpecialPawnSet()
+    public void SpecialPawnSet()
     {
         var maker = new ThingSetMaker_PawnSpecial { pawnKind = LoongDefOf.NY_DragonHermit, downed = true };
         var p = (Pawn)maker.Generate().Single();
@@ -79,7 +79,7 @@ public class WorldEventTests : ModTest
     }
 
     [Fact]
-    public void J52_FuelledBeaconMakesJoinQuest()
+    public void FuelledBeaconMakesJoinQuest()
     {
         var kind = LoongDefOf.NY_DragonFarmer;
         var quest = new QuestScriptDef { defName = "TestJoin", root = new QuestNode_Root_LoongWandererJoin() };

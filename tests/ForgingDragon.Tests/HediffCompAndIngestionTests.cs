@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ForgingDragon.Tests;
 
-public class HediffComp2Tests : ModTest
+public class HediffCompAndIngestionTests : ModTest
 {
     private class RaidWorker : IncidentWorker
     {
@@ -26,7 +26,7 @@ public class HediffComp2Tests : ModTest
     private Pawn Hostile(int x = 10, bool spawn = true) => MakePawn("AncientSoldier", faction: Faction.OfAncientsHostile, x: x, spawn: spawn);
 
     [Fact]
-    public void J39_RaidComing_MessageOnceThenRaidOnRemoval()
+    public void RaidComing_MessageOnceThenRaidOnRemoval()
     {
         var p = MakePawn();
         var raid = new IncidentDef { defName = "TestRaid", workerClass = typeof(RaidWorker) };
@@ -40,7 +40,7 @@ public class HediffComp2Tests : ModTest
     }
 
     [Fact]
-    public void J40_RangeHediffOnce_PulsesFactionInRangeThenGoes()
+    public void RangeHediffOnce_PulsesFactionInRangeThenGoes()
     {
         var given = HediffDefWith(typeof(HediffWithComps), new HediffCompProperties_Disappears());
         var p = MakePawn();
@@ -55,7 +55,7 @@ public class HediffComp2Tests : ModTest
     }
 
     [Fact]
-    public void J41_Regeneration_HealsByBudgetThenRegrowsPart()
+    public void Regeneration_HealsByBudgetThenRegrowsPart()
     {
         var p = MakePawn();
         var hs = p.health.hediffSet;
@@ -84,7 +84,7 @@ public class HediffComp2Tests : ModTest
     }
 
     [Fact]
-    public void J42_TaoWu_RevengeOnKillerElseFirstHostile()
+    public void TaoWu_RevengeOnKillerElseFirstHostile()
     {
         var def = HediffDefWith(typeof(HediffWithComps), new HCP_TaoWu());
         Pawn first = Hostile(20), killer = Hostile(5), a = MakePawn(), b = MakePawn(x: 12);
@@ -103,7 +103,7 @@ public class HediffComp2Tests : ModTest
     }
 
     [Fact]
-    public void J43_TurnGhoul_AtOneBecomesPlayersGhoul()
+    public void TurnGhoul_AtOneBecomesPlayersGhoul()
     {
         var after = Plain("AfterGhoul");
         var def = HediffDefWith(typeof(HediffWithComps), new HCP_TurnGhoul { hediff = after, mote = Mote }, new HediffCompProperties { compClass = typeof(HediffComp_TendDuration) });
@@ -122,7 +122,7 @@ public class HediffComp2Tests : ModTest
     }
 
     [Fact]
-    public void J44_DarkPower_TwoInDarkOrInvisibleElseOne()
+    public void DarkPower_TwoInDarkOrInvisibleElseOne()
     {
         var p = MakePawn();
         var h = p.health.AddHediff(HediffDefWith(typeof(HediffWithComps), new HCP_DarkPower()));
@@ -138,7 +138,7 @@ public class HediffComp2Tests : ModTest
     }
 
     [Fact]
-    public void J45_SinnerTraits_TraitWhenMadeOffMapRemovalKillsOutsider()
+    public void SinnerTraits_TraitWhenMadeOffMapRemovalKillsOutsider()
     {
         var trait = new TraitDef { defName = "TestSinner" };
         var def = HediffDefWith(typeof(HediffWithComps), new HCP_SinnerTraits { traits = new List<TraitDef> { trait } });
@@ -157,7 +157,7 @@ public class HediffComp2Tests : ModTest
     }
 
     [Fact]
-    public void J46_ThoughtBeauty_NudeGivesMemoriesClothedNone()
+    public void ThoughtBeauty_NudeGivesMemoriesClothedNone()
     {
         var thought = new ThoughtDef { defName = "TestAdmire" };
         var def = HediffDefWith(typeof(HediffWithComps), new HCP_ThoughtBeauty { giveThought = thought });
@@ -173,7 +173,7 @@ public class HediffComp2Tests : ModTest
     }
 
     [Fact]
-    public void J47_Ingestion_ImmunityAndRemoval()
+    public void Ingestion_ImmunityAndRemoval()
     {
         var p = MakePawn();
         HediffDef flu = Plain("TestFlu"), plague = Plain("TestPlague");
