@@ -348,10 +348,10 @@ namespace Verse
                 {
                     foreach (XElement child in el.Elements())
                     {
-                        var mod = new StatModifier { value = float.Parse(child.Value, CultureInfo.InvariantCulture) };
+                        var modifier = new StatModifier { value = float.Parse(child.Value, CultureInfo.InvariantCulture) };
                         string statName = child.Name.LocalName;
-                        crossRefs.Add(() => mod.stat = DefDatabase<StatDef>.GetNamed(statName));
-                        list.Add(mod);
+                        crossRefs.Add(() => modifier.stat = DefDatabase<StatDef>.GetNamed(statName));
+                        list.Add(modifier);
                     }
                     return list;
                 }
@@ -422,8 +422,8 @@ namespace Verse
         {
             XElement about = XDocument.Load(Path.Combine(modFolder, "About", "About.xml")).Root;
             var pack = new ModContentPack { RootDir = modFolder, Name = about.Element("name")?.Value, PackageId = about.Element("packageId")?.Value };
-            string assemblies = Path.Combine(modFolder, "Assemblies");
-            foreach (string dll in Directory.Exists(assemblies) ? Directory.GetFiles(assemblies, "*.dll") : new string[0])
+            string assembliesFolder = Path.Combine(modFolder, "Assemblies");
+            foreach (string dll in Directory.Exists(assembliesFolder) ? Directory.GetFiles(assembliesFolder, "*.dll") : new string[0])
             {
                 string name = AssemblyName.GetAssemblyName(dll).Name;
                 pack.assemblies.Add(AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name) ?? Assembly.LoadFrom(dll));

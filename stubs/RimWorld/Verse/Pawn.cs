@@ -112,8 +112,7 @@ namespace Verse
                 result.totalDamageDealt = dealt;
                 if (dealt >= partHealth && part != RaceProps.body.corePart)
                 {
-                    Hediff missing = HediffMaker.MakeHediff(HediffDefOf.MissingBodyPart, this, part);
-                    health.AddHediff(missing, part, dinfo, result);
+                    health.AddHediff(HediffDefOf.MissingBodyPart, part, dinfo, result);
                 }
                 else if (dealt > 0f)
                 {
@@ -182,9 +181,9 @@ namespace Verse
     {
         public Pawn InnerPawn;
 
-        public static ThingDef CorpseDef => DefDatabase<ThingDef>.GetNamedSilentFail("Corpse") ?? (ThingDef)NewCorpseDef();
+        public static ThingDef CorpseDef => DefDatabase<ThingDef>.GetNamedSilentFail("Corpse") ?? NewCorpseDef();
 
-        private static Def NewCorpseDef()
+        private static ThingDef NewCorpseDef()
         {
             var def = new ThingDef { defName = "Corpse", label = "corpse", thingClass = typeof(Corpse), tickerType = TickerType.Normal };
             def.comps.Add(new CompProperties_Rottable());

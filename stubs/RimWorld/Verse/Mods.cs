@@ -82,12 +82,12 @@ namespace Verse
 
         public static void LoadKeyed(string folder)
         {
-            string keyed = Path.Combine(folder, "Languages", "English", "Keyed");
-            if (!Directory.Exists(keyed))
+            string keyedFolder = Path.Combine(folder, "Languages", "English", "Keyed");
+            if (!Directory.Exists(keyedFolder))
             {
                 return;
             }
-            foreach (string file in Directory.GetFiles(keyed, "*.xml"))
+            foreach (string file in Directory.GetFiles(keyedFolder, "*.xml"))
             {
                 foreach (var el in System.Xml.Linq.XDocument.Load(file).Root.Elements())
                 {
