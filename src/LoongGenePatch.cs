@@ -48,8 +48,8 @@ public static class LoongGenePatch
                 // Pawns with no story have no body or head type to test, so they are allowed.
                 return true;
             }
-            BodyTypeDef bt = pawn.story.bodyType;
-            HeadTypeDef ht = pawn.story.headType;
+            BodyTypeDef bodyType = pawn.story.bodyType;
+            HeadTypeDef headType = pawn.story.headType;
             DragonGeneApparel dragonApparelExt = apparel.GetModExtension<DragonGeneApparel>();
             // Overhead layer or a cover over the full head, upper head, eyes or mouth makes this
             // head apparel. A null group list counts as not head apparel.
@@ -59,21 +59,21 @@ public static class LoongGenePatch
             {
                 // Apparel with no DragonGeneApparel is refused on dragon heads unless the
                 // original-appearance setting is on.
-                if (dragonApparelExt == null && ht.HasModExtension<DragonGeneBody>() && !NYMod.NYAllowOriginalAppearl)
+                if (dragonApparelExt == null && headType.HasModExtension<DragonGeneBody>() && !NYMod.NYAllowOriginalAppearl)
                 {
                     return false;
                 }
-                return dragonApparelExt?.allowedHeadTypes == null || dragonApparelExt.allowedHeadTypes.Contains(ht);
+                return dragonApparelExt?.allowedHeadTypes == null || dragonApparelExt.allowedHeadTypes.Contains(headType);
             }
 
             // 身体装备检查
-            if (dragonApparelExt == null && bt.HasModExtension<DragonGeneBody>() && apparel.apparel.LastLayer != ApparelLayerDefOf.Belt && !NYMod.NYAllowOriginalAppearl)
+            if (dragonApparelExt == null && bodyType.HasModExtension<DragonGeneBody>() && apparel.apparel.LastLayer != ApparelLayerDefOf.Belt && !NYMod.NYAllowOriginalAppearl)
             {
                 return false;
             }
 
             // A null allow list means any type is allowed.
-            return dragonApparelExt?.allowedBodyTypes == null || dragonApparelExt.allowedBodyTypes.Contains(bt);
+            return dragonApparelExt?.allowedBodyTypes == null || dragonApparelExt.allowedBodyTypes.Contains(bodyType);
         }
         catch (Exception ex)
         {
@@ -221,13 +221,13 @@ public static class LoongGenePatch
             }
             if (pawn != null && HasLoongGene(pawn.genes))
             {
-                HeadTypeDef ht = pawn.story.headType;
-                BodyTypeDef bt = PawnGenerator.GetBodyTypeFor(pawn);
-                // ht is read before anything changes, so only the body-type difference can be true
-                // here.
-                if (bt != pawn.story.bodyType || ht != pawn.story.headType)
+                HeadTypeDef headType = pawn.story.headType;
+                BodyTypeDef bodyType = PawnGenerator.GetBodyTypeFor(pawn);
+                // headType is read before anything changes, so only the body-type difference can be
+                // true here.
+                if (bodyType != pawn.story.bodyType || headType != pawn.story.headType)
                 {
-                    pawn.story.bodyType = bt;
+                    pawn.story.bodyType = bodyType;
                 }
             }
         }
